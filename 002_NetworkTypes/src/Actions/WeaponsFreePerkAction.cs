@@ -1,0 +1,10 @@
+namespace NetworkTypes.Actions
+{
+    /// <summary>
+    /// Has no fields; the action type alone carries the request.
+    /// </summary>
+    public class WeaponsFreePerkAction : GameAction
+    {
+        public WeaponsFreePerkAction() { }
+    }
+}

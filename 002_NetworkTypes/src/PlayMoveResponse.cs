@@ -1,0 +1,10 @@
+namespace NetworkTypes
+{
+    /// <summary>
+    /// Carries nothing beyond ResponseCode.
+    /// </summary>
+    public class PlayMoveResponse : ResponseBase
+    {
+        public PlayMoveResponse() { }
+    }
+}

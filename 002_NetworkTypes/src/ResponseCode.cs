@@ -1,0 +1,16 @@
+namespace NetworkTypes
+{
+    /// <summary>
+    /// The int form is sent, so new values go at the end.
+    /// </summary>
+    public enum ResponseCode
+    {
+        Succeeded,
+        BadRequest,
+        UnexpectedError,
+        VerificationRequired,
+        UserDoesNotExist,
+        InvalidDisplayName,
+        UpdateRequired
+    }
+}

@@ -1,0 +1,13 @@
+namespace Tanks2Engine.Units
+{
+    /// <summary>
+    /// Kinds of attack a unit can make.
+    /// </summary>
+    public enum AttackType
+    {
+        Melee,
+        Ranged,
+        Heal,
+        Magnet
+    }
+}

@@ -1,0 +1,44 @@
+using MelneLor.Controls;
+using MelneLor.GameGraphics;
+using MelneLor.Misc;
+using Tanks2WP8.Constants;
+
+namespace Tanks2WP8.Menus
+{
+	/// <summary>
+	/// Popup screen that fills the whole display through a root control sized to the screen.
+	/// </summary>
+	public class MenuScreen : ControlBasedScreen
+	{
+		public MenuScreen(MenuBackgroundScreen backgroundScreen)
+		{
+			IsPopup = true;
+			BackgroundScreen = backgroundScreen;
+		    RootControl = new Control(this)
+		    {
+		        WidthInVixels = ResolutionProvider.SizeInVixels.X,
+		        HeightInVixels = ResolutionProvider.SizeInVixels.Y
+		    };
+		}
+
+        public MenuBackgroundScreen BackgroundScreen { get; private set; }
+
+        public Control RootControl { get; private set; }
+
+	    /// <summary>
+	    /// Back presses are passed to the background screen, which decides what to do.
+	    /// </summary>
+	    public override bool HandleBack(bool force)
+		{
+		    return BackgroundScreen.HandleBack(force, true);
+		}
+
+	    public virtual void OnLeavingScreen()
+		{
+		}
+
+		public virtual void OnScreenShown()
+		{
+		}
+	}
+}

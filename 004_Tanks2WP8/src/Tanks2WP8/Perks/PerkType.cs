@@ -1,0 +1,13 @@
+namespace Tanks2WP8.Perks
+{
+    /// <summary>
+    /// Categories of perks.
+    /// </summary>
+    public enum PerkType
+    {
+        Unit,
+        Hero,
+        Active,
+        Passive
+    }
+}

@@ -1,0 +1,15 @@
+namespace Tanks2WP8.Tutorial
+{
+    /// <summary>
+    /// Finishes on the same frame it starts.
+    /// </summary>
+    public class HideScoreboardTooltipAction : ScriptAction
+    {
+        public override void StartAction(IScriptContext context)
+        {
+            context.HudControl.HideScoreboardTooltip();
+
+            IsDone = true;
+        }
+    }
+}
