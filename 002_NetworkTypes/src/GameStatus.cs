@@ -9,6 +9,11 @@ namespace NetworkTypes
         Player1Won,
         Player1Resigned,
         Player2Won,
-        Player2Resigned
+        Player2Resigned,
+
+        // The names the client uses for the same numbers.
+        Ongoing = InProgress,
+        WinPlayer1 = Player1Won,
+        WinPlayer2 = Player2Won
     }
 }

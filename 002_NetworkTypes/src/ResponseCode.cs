@@ -11,6 +11,12 @@ namespace NetworkTypes
         VerificationRequired,
         UserDoesNotExist,
         InvalidDisplayName,
-        UpdateRequired
+        UpdateRequired,
+
+        // The names the client uses for the same numbers.
+        OK = Succeeded,
+        ServerError = UnexpectedError,
+        EmailNotVerified = VerificationRequired,
+        TooOld = UpdateRequired
     }
 }
