@@ -38,7 +38,7 @@ namespace Tanks2WP8.GameUI
             }
         }
 
-        public static UnitControl CreateUnitControl(MapControl mapControl, TurnBuilder turnBuilder,
+        public static UnitControl CreateUnitControl(this MapControl mapControl, TurnBuilder turnBuilder,
             int playerIndex, GameData game, Tanks2Engine.Units.Unit unit)
         {
             // HasMoved comes from the turn builder so that units already used this turn show as
@@ -51,7 +51,7 @@ namespace Tanks2WP8.GameUI
             return unitControl;
         }
 
-        public static UnitControl FindUnitControl(MapControl mapControl, System.Guid id)
+        public static UnitControl FindUnitControl(this MapControl mapControl, System.Guid id)
         {
             // Returns null when no unit control has this id.
             return mapControl.Children.OfType<UnitControl>().FirstOrDefault(u => u.Unit.Id == id);
