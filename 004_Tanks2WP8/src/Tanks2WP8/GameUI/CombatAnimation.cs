@@ -120,9 +120,10 @@ namespace Tanks2WP8.GameUI
         public static IAnimation CreateProjectileAnimation(Control start, Vector2 end, MapControl map, HudControl hud, ActivePerk perk)
         {
             // Perk projectiles have no firing unit and no sound, and travel in 0.4 of the usual
-            // time, so strikes arrive faster.
+            // time, so strikes arrive faster. Heal and Magnet hop from unit to unit.
             switch (perk)
             {
+                case ActivePerk.Heal:
                 case ActivePerk.Airstrike:
                     return SetupProjectile("ProjectileLaser", map, hud, start, end, 0.4f, null);
                 case ActivePerk.MissileStrike:

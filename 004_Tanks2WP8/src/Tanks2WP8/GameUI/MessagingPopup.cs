@@ -235,14 +235,14 @@ namespace Tanks2WP8.GameUI
 
                     // The post result is used as the displayed text. The sent message is appended
                     // locally, which advances the count so the next fetch does not add it again.
-                    AddMessage(true, _postMessageTask.Result, DateTime.UtcNow);
+                    AddMessage(true, _postMessageTask.Result, DateTime.Now);
                     _messages.Add(new GameMessage() { Message = _postMessageTask.Result, PlayerIndex = _playerIndex, Timestamp = DateTime.UtcNow});
                 }
                 catch
                 {
                     // On failure an error line is shown, but nothing is added to _messages, so the
                     // local count stays in step with the server list.
-                    AddMessage(true, "ERROR SENDING MESSAGE", DateTime.UtcNow);
+                    AddMessage(true, "ERROR SENDING MESSAGE", DateTime.Now);
                     Logger.Instance.LogEvent("MessageSendFailed");
                 }
                 finally

@@ -53,6 +53,7 @@ namespace Tanks2WP8.GameUI
             _turnBuilder = turnBuilder;
             _action = action;
             _attackPositions = _turnBuilder.Game.Map.GetPositionSet();
+            _attackPositionsThatDoDamage = _turnBuilder.Game.Map.GetPositionSet();
 
             _unitInfo = UnitInfo.GetUnitInfo(_unit.Type);
 
@@ -65,7 +66,7 @@ namespace Tanks2WP8.GameUI
             CancelButton.Clicked += (s, e) => HandleCancel();
             SubmitButton.Clicked += (s, e) => HandleSubmit();
 
-            // This replaces the empty set assigned above. The damage set below stays null when
+            // This replaces the empty set assigned above. The damage set below stays empty when
             // there are no attack positions.
             _attackPositions = CombatLogic.GetPossibleAttackPositions(turnBuilder.Game.Map, action.Destination, _unit.Type);
 
@@ -142,8 +143,7 @@ namespace Tanks2WP8.GameUI
                 {
                     SetTitle(GetAttackVerb(_unitInfo.AttackType) + " MODE");
 
-                    // This dereferences the damage set, which is only assigned when attack
-                    // positions exist.
+                    // The damage set is empty when there are no attack positions.
                     if(_attackPositionsThatDoDamage.Count > 0)
                     {
                         _action.AttackTarget = _attackPositionsThatDoDamage.Positions().First();

@@ -238,7 +238,7 @@ namespace Tanks2WP8.GameUI
                 var selectionPos = new Vector2
                 {
                     X = pos.X - (_selectionSprite.WidthInPixels - sprite.WidthInPixels) / 2f,
-                    Y = pos.Y - (_selectionSprite.HeightInPixels - sprite.WidthInPixels) / 2f
+                    Y = pos.Y - (_selectionSprite.HeightInPixels - sprite.HeightInPixels) / 2f
                 };
                 _selectionSprite.Draw(spriteBatch, gameTime, selectionPos);
             }

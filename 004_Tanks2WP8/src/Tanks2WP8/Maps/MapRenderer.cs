@@ -188,6 +188,8 @@ namespace Tanks2WP8.Maps
                             // get road graphics; the rest keep their plain background.
                             readyForFinalPass[column, row] = ShouldTreatAsRoad(column, row, width, height, mapData);
                             break;
+                        case TerrainType.City:
+                        case TerrainType.Barracks:
                         case TerrainType.Desert:
                         case TerrainType.Forest:
                         case TerrainType.Mountains:

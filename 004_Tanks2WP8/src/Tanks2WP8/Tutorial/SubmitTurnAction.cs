@@ -1,6 +1,4 @@
 using System;
-using Tanks2Engine.Config;
-using Tanks2Engine.Players;
 using Tanks2WP8.GameUI;
 
 namespace Tanks2WP8.Tutorial
@@ -38,8 +36,6 @@ namespace Tanks2WP8.Tutorial
             _context.HudControl.Play -= HudControlOnPlay;
             _context.HudControl.HidePlayTooltip();
 
-            // Income is added here, before the end-of-turn data is computed from the game.
-            _context.TurnBuilder.Game.PlayerStats[(int)PlayerType.Local].Money += GameConfig.Instance.BaseMoneyEarnedPerTurn;
             var endOfTurnSimulation = new EndOfTurnSimulation(_context.TurnBuilder.Game.ComputeEndTurnData(),
                                                               _context.Screen,
                                                               _context.MapControl,

@@ -148,9 +148,9 @@ namespace Tanks2WP8.GameUI.Simulations
                 switch (direction)
                 {
                     case MovementDirection.Up:
-                        // Up adds one to Y and faces the unit at angle pi. Down subtracts one from
-                        // Y and faces angle 0.
-                        destPosition.Y += 1;
+                        // Up subtracts one from Y, as in the engine's MovementLogic, and faces the
+                        // unit at angle pi. Down adds one to Y and faces angle 0.
+                        destPosition.Y -= 1;
                         newAngle = (float)Math.PI;
                         break;
                     case MovementDirection.Left:
@@ -162,7 +162,7 @@ namespace Tanks2WP8.GameUI.Simulations
                         newAngle = (float)Math.PI / 2;
                         break;
                     case MovementDirection.Down:
-                        destPosition.Y -= 1;
+                        destPosition.Y += 1;
                         newAngle = 0;
                         break;
                 }
