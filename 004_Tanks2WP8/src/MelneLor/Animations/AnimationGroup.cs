@@ -1,13 +1,15 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 
 namespace MelneLor.Animations
 {
 	/// <summary>
-	/// Starts all members together and completes when the last one has completed.
+	/// Starts all members together and completes when the last one has completed. Members can
+	/// also be given with a collection initialiser.
 	/// </summary>
-	public class AnimationGroup : IAnimation
+	public class AnimationGroup : IAnimation, IEnumerable
 	{
 		private readonly List<IAnimation> _animations;
 		public event EventHandler Complete;
@@ -18,6 +20,17 @@ namespace MelneLor.Animations
 
 			foreach (IAnimation a in _animations)
 				a.Complete += OnAnimationComplete;
+		}
+
+		public void Add(IAnimation animation)
+		{
+			_animations.Add(animation);
+			animation.Complete += OnAnimationComplete;
+		}
+
+		IEnumerator IEnumerable.GetEnumerator()
+		{
+			return _animations.GetEnumerator();
 		}
 
 		public void Start()

@@ -8,7 +8,6 @@ using MelneLor.Animations;
 using MelneLor.GameStateManagement;
 using MelneLor.Misc;
 using MelneLor.Sounds;
-using Tanks2Engine.Model;
 using Tanks2Engine.Utilities;
 using Tanks2WP8.Constants;
 using Tanks2WP8.GameUI;

@@ -7,7 +7,6 @@ using MelneLor.GameStateManagement;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Tanks2Engine.Utilities;
-using Tanks2WP8.Game.Misc;
 
 namespace MelneLor.Controls
 {
@@ -58,6 +57,7 @@ namespace MelneLor.Controls
 		}
 
 	    readonly ModifiableList<ParticleEffectAnimation> _effects = new ModifiableList<ParticleEffectAnimation>();
+	    readonly ModifiableList<Animation> _animations = new ModifiableList<Animation>();
         readonly List<Vector2> _emptyList = new List<Vector2>(); 
 		public override void HandleInput(GameTime gameTime, InputState input) {
 			base.HandleInput(gameTime, input);
@@ -242,9 +242,24 @@ namespace MelneLor.Controls
             _effects.Add(effect);
 	    }
 
+	    /// <summary>
+	    /// Runs a started animation every frame until it completes.
+	    /// </summary>
+	    public void AddAnimation(Animation animation)
+	    {
+	        _animations.Add(animation);
+	    }
+
 		public override void Update (GameTime gameTime, bool otherScreenHasFocus, bool coveredByOtherScreen)
 		{
 			base.Update (gameTime, otherScreenHasFocus, coveredByOtherScreen);
+			// Animations run even while the screen is hidden, so chains waiting on them finish;
+			// one started by a Complete handler joins the list and runs from the next frame.
+			foreach (var animation in _animations.GetSafeEnumerator())
+			{
+			    if (animation.Update(gameTime))
+			        _animations.Remove(animation);
+			}
 			// Hidden screens skip effect and control updates entirely.
 			if (ScreenState != ScreenState.Hidden) {	
                 if (_effects.Count > 0)

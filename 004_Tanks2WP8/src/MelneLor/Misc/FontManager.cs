@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using Microsoft.Xna.Framework.Graphics.PackedVector;
-using MelneLor.User_Controls;
 using MelneLor.Controls;
 
 namespace MelneLor.Misc

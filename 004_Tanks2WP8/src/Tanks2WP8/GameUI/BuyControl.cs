@@ -69,7 +69,7 @@ namespace Tanks2WP8.GameUI
             base.Draw(gameTime);
 
             SpriteBatch spriteBatch = this.GameScreen.ScreenManager.SpriteBatch;
-            spriteBatch.DrawString(this._titleFont, "BARRACKS", this.AbsolutePositionInPixels + ResolutionProvider.VixelToPixel(new Vector2(78f, 44f)).Floor(), UIConstants.TextColor);
+            spriteBatch.DrawString(this._titleFont, "BARRACKS", this.AbsolutePositionInPixels + Utilities.Floor(ResolutionProvider.VixelToPixel(new Vector2(78f, 44f))), UIConstants.TextColor);
         }
 
         private BuyUnitControl AddBuyButton(UnitType unitType, ref int index)

@@ -6,7 +6,6 @@ using MelneLor.Misc;
 using Tanks2Engine.Game;
 using Tanks2Engine.Utilities;
 using Tanks2WP8.Constants;
-using Tanks2WP8.Controls;
 using Tanks2WP8.Core.Sprites;
 using Tanks2WP8.Menus;
 using Tanks2WP8.Networking;

@@ -2,7 +2,6 @@ using System;
 using Microsoft.Xna.Framework;
 using MelneLor.Controls;
 using Tanks2WP8.Constants;
-using Tanks2WP8.Controls;
 using Tanks2Engine.Game;
 using Tanks2Engine.Maps;
 using Tanks2WP8.Core.Sprites;

@@ -144,8 +144,8 @@ namespace Tanks2WP8.GameUI
                 // both sprites are expected to be the same size. The scale pulses between 0.96 and
                 // 1.04 about every 1.57 seconds.
                 sprite.Draw(spriteBatch, gameTime,
-                    (new Vector2(center.X - ReticleSprite.WidthInPixels / 2.0f,
-                        center.Y - ReticleSprite.HeightInPixels / 2.0f)).Floor(), 0,
+                    Utilities.Floor(new Vector2(center.X - ReticleSprite.WidthInPixels / 2.0f,
+                        center.Y - ReticleSprite.HeightInPixels / 2.0f)), 0,
                     Color.White,
                     1 + 0.04f * (float)Math.Sin(4 * gameTime.TotalGameTime.TotalSeconds));
             }

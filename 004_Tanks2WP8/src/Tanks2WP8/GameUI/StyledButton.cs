@@ -4,7 +4,6 @@ using Microsoft.Xna.Framework.Input;
 using MelneLor.Misc;
 using MelneLor.Controls;
 using Tanks2WP8.Constants;
-using Tanks2WP8.Controls;
 using Tanks2WP8.Core.Misc;
 using Tanks2WP8.Core.Sprites;
 using Tanks2WP8.Menus;
@@ -85,8 +84,8 @@ namespace Tanks2WP8.GameUI
             // The text is centred in pixels, nudged 5 vixels right and down, and the sum is
             // floored to whole pixels so glyphs stay sharp.
             var textX = new Vector2(ResolutionProvider.VixelToPixel(5f),
-                ResolutionProvider.VixelToPixel(5f)) + new Vector2(AbsolutePositionInPixels.X + (ResolutionProvider.VixelToPixel(WidthInVixels) - _textSize.X) / 2f,
-                    AbsolutePositionInPixels.Y + (ResolutionProvider.VixelToPixel(HeightInVixels) - _textSize.Y) / 2f).Floor();
+                ResolutionProvider.VixelToPixel(5f)) + Utilities.Floor(new Vector2(AbsolutePositionInPixels.X + (ResolutionProvider.VixelToPixel(WidthInVixels) - _textSize.X) / 2f,
+                    AbsolutePositionInPixels.Y + (ResolutionProvider.VixelToPixel(HeightInVixels) - _textSize.Y) / 2f));
 
             spriteBatch.DrawString(_font, _text, textX, UIConstants.TextColor);
         }

@@ -3,7 +3,6 @@ using Microsoft.Xna.Framework.Graphics;
 using MelneLor.Misc;
 using MelneLor.Controls;
 using Tanks2WP8.Constants;
-using Tanks2WP8.Controls;
 using Tanks2WP8.Core.Misc;
 using Tanks2WP8.Core.Sprites;
 using Tanks2WP8.Menus;

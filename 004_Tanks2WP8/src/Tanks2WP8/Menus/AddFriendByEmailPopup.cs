@@ -1,6 +1,5 @@
 using MelneLor;
 using MelneLor.Controls;
-using MelneLor.Gestures;
 using MelneLor.Misc;
 using System;
 using Microsoft.Xna.Framework.GamerServices;

@@ -1,5 +1,4 @@
 using MelneLor.Controls;
-using MelneLor.GameGraphics;
 using MelneLor.Misc;
 using Tanks2WP8.Constants;
 

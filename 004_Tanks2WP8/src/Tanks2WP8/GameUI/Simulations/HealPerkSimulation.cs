@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using EaseOn;
 using Microsoft.Xna.Framework;
 using MelneLor.Animations;
 using MelneLor.Controls;

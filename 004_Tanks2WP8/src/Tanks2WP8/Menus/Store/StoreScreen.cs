@@ -10,7 +10,6 @@ using Tanks2Engine.Utilities;
 
 using Tanks2WP8.Constants;
 using Tanks2WP8.Core.Sprites;
-using Tanks2WP8.Core.Audio;
 using Tanks2WP8.Earnables;
 using Tanks2WP8.GameUI;
 using Tanks2WP8.Platform;
