@@ -30,6 +30,12 @@ namespace Tanks2WP8.Networking
         /// value of 3 means at most three requests.
         /// </summary>
         private const int RetryCount = 3;
+
+        /// <summary>
+        /// Points the api and the news at another server (e.g. "http://127.0.0.1:5080/", with the
+        /// closing slash); null keeps the addresses below. Read from TANKS2_SERVER; the start may set it.
+        /// </summary>
+        public static string ServerAddress { get; set; } = Environment.GetEnvironmentVariable("TANKS2_SERVER");
         
         /// <summary>
         /// Loads the news text. Any failure, including a network error or an unreadable body,
@@ -44,7 +50,7 @@ namespace Tanks2WP8.Networking
 
             try
             {
-                HttpWebRequest webRequest = (HttpWebRequest)WebRequest.Create(new Uri("https://content.example/public/news.txt"));
+                HttpWebRequest webRequest = (HttpWebRequest)WebRequest.Create(new Uri((ServerAddress ?? "https://content.example/") + "public/news.txt"));
                 using (WebResponse response = await webRequest.GetResponseAsync())
                 using (StreamReader sr = new StreamReader(response.GetResponseStream()))
                 {
@@ -994,8 +1000,8 @@ namespace Tanks2WP8.Networking
 
 
         /// <summary>
-        /// Turns a game state into JSON for the server. Null becomes an empty string, so the server
-        /// receives "" rather than the JSON literal null.
+        /// Turns a game state into the JSON of NetworkTypes.GameState, the form CovertToGameData reads
+        /// back. Null becomes an empty string, so the server receives "" rather than the JSON literal null.
         /// </summary>
         public static string SerializeGameState(GameData gameData)
         {
@@ -1004,7 +1010,7 @@ namespace Tanks2WP8.Networking
                 return String.Empty;
             }
 
-            return JsonConvert.SerializeObject(gameData);
+            return JsonConvert.SerializeObject(NetworkTypeConversion.ConvertGameState(gameData));
         }
 
         /// <summary>
@@ -1013,7 +1019,7 @@ namespace Tanks2WP8.Networking
         /// </summary>
         private static HttpWebRequest CreatePostRequest(string apiName)
         {
-            Uri baseUri = new Uri("https://api.example/api/" + apiName);
+            Uri baseUri = new Uri((ServerAddress ?? "https://api.example/") + "api/" + apiName);
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(baseUri);
             request.Method = "POST";
             // This header must match the encoding WriteRequest uses. StreamWriter's default is
