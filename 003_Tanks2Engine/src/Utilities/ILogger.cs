@@ -10,6 +10,7 @@ namespace Tanks2Engine.Utilities
     {
         void LogExpectedException(string context, Exception e);
         void LogUnexpectedException(string context, Exception e);
+        void LogError(Exception e);
         void LogUnexpected(string message);
         void LogSuspiciousAction(string s);
         void Assert(bool condition, string message);

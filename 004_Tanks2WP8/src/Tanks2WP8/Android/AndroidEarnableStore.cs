@@ -106,6 +106,12 @@ namespace Tanks2WP8.Android
                 });
         }
 
+        public Task ReleaseTransaction(Guid transactionId, Guid syncId)
+        {
+            // The server now counts the transaction, so its file goes; the sync id is not kept.
+            return DeleteTransaction(transactionId);
+        }
+
         static string GetFilename(Guid transactionId)
         {
             // Guid.ToString() uses the 36-character hyphenated form, so each name is 40 characters

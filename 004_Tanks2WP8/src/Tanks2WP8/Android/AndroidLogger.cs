@@ -27,6 +27,11 @@ namespace Tanks2WP8.Android
             FlurryClient.Instance.onError(context, e.ToString(), e.GetType().ToString());
         }
 
+        public void LogError(Exception e)
+        {
+            LogUnexpectedException("Error", e);
+        }
+
         public void LogUnexpected(string message)
         {
             // Breaks into an attached debugger before reporting, so the failed assert can be

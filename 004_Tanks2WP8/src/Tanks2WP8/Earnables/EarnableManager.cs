@@ -4,8 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using NetworkTypes;
 using Tanks2Engine.Earnables;
-using Tanks2Engine.Errors;
-using Tanks2Engine.PlatformExtensions;
 using Tanks2Engine.Utilities;
 using Tanks2WP8.Networking;
 using Tanks2WP8.Platform;

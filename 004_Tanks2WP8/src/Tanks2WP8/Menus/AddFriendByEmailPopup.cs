@@ -1,12 +1,10 @@
 using MelneLor;
 using MelneLor.Controls;
-using MelneLor.Gestures;
 using MelneLor.Misc;
 using System;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input.Touch;
 using Microsoft.Xna.Framework;
-using Tanks2WP8.Util;
+using Tanks2Engine.Utilities;
 using Tanks2Engine;
 using Tanks2WP8.GameUI;
 using Tanks2WP8.Constants;

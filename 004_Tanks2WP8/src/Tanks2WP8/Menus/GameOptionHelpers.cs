@@ -13,7 +13,7 @@ using Tanks2Engine.Maps;
 using Tanks2Engine.Perks;
 using Tanks2Engine.Units;
 using Tanks2Engine.Utilities;
-using Tanks2Engine.GameState;
+using UnitType = Tanks2Engine.Units.UnitType;
 using Microsoft.Xna.Framework.Input.Touch;
 using NetworkTypes;
 using Microsoft.Xna.Framework.Input;
@@ -107,11 +107,11 @@ namespace Tanks2WP8.Menus
 
             var options = new List<SelectorItem>();
 
-            options.Add(CreateSelectorItem(UnitType.B));
-            options.Add(CreateSelectorItem(UnitType.H));
-            options.Add(CreateSelectorItem(UnitType.M));
-            options.Add(CreateSelectorItem(UnitType.R));
-            options.Add(CreateSelectorItem(UnitType.S));
+            options.Add(CreateSelectorItem(UnitType.Mech));
+            options.Add(CreateSelectorItem(UnitType.DroneSwarm));
+            options.Add(CreateSelectorItem(UnitType.Medic));
+            options.Add(CreateSelectorItem(UnitType.Commando));
+            options.Add(CreateSelectorItem(UnitType.MDV));
 
             return options;
         }
@@ -144,13 +144,13 @@ namespace Tanks2WP8.Menus
 
             var options = new List<SelectorItem>();
 
-            options.Add(CreateSelectorItem(PassivePerk.Persistent));
-            options.Add(CreateSelectorItem(PassivePerk.MasterChef));
-            options.Add(CreateSelectorItem(PassivePerk.MechanicalEngineer));
-            options.Add(CreateSelectorItem(PassivePerk.EmergencyGenerator));
-            options.Add(CreateSelectorItem(PassivePerk.TiresOfSteel));
-            options.Add(CreateSelectorItem(PassivePerk.SignedInTroop));
-            options.Add(CreateSelectorItem(PassivePerk.Kamikaze));
+            options.Add(CreateSelectorItem(PassivePerk.Berserk));
+            options.Add(CreateSelectorItem(PassivePerk.Shield));
+            options.Add(CreateSelectorItem(PassivePerk.DoubleDown));
+            options.Add(CreateSelectorItem(PassivePerk.PowerBoost));
+            options.Add(CreateSelectorItem(PassivePerk.Critical));
+            options.Add(CreateSelectorItem(PassivePerk.Banker));
+            options.Add(CreateSelectorItem(PassivePerk.SpeedBoost));
 
             return options;
         }
@@ -223,13 +223,13 @@ namespace Tanks2WP8.Menus
 
             var options = new List<SelectorItem>();
 
-            options.Add(CreateSelectorItem(ActivePerk.Artillery));
-            options.Add(CreateSelectorItem(ActivePerk.Sniper));
-            options.Add(CreateSelectorItem(ActivePerk.Atavistic));
-            options.Add(CreateSelectorItem(ActivePerk.Avenger));
-            options.Add(CreateSelectorItem(ActivePerk.Hangar));
-            options.Add(CreateSelectorItem(ActivePerk.Munitions));
-            options.Add(CreateSelectorItem(ActivePerk.Repair));
+            options.Add(CreateSelectorItem(ActivePerk.Heal));
+            options.Add(CreateSelectorItem(ActivePerk.Magnet));
+            options.Add(CreateSelectorItem(ActivePerk.Hover));
+            options.Add(CreateSelectorItem(ActivePerk.Charge));
+            options.Add(CreateSelectorItem(ActivePerk.DoubleDamage));
+            options.Add(CreateSelectorItem(ActivePerk.DeepStrike));
+            options.Add(CreateSelectorItem(ActivePerk.AirStrike));
 
             return options;
         }

@@ -12,6 +12,7 @@ using Tanks2WP8.Networking;
 using Tanks2WP8.Platform;
 using Microsoft.Xna.Framework;
 using MelneLor.Controls;
+using MelneLor.Misc;
 using Tanks2WP8.Core.Sprites;
 
 namespace Tanks2WP8.Menus

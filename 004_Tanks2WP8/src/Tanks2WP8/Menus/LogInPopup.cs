@@ -10,8 +10,6 @@ using MelneLor.Misc;
 using Tanks2WP8.Constants;
 using Tanks2WP8.GameUI;
 using Tanks2WP8.Networking;
-using MelneLor.Graphics;
-using MelneLor.Input;
 using Microsoft.Xna.Framework.Graphics;
 using Tanks2WP8.Platform;
 using Tanks2WP8.Notifications;

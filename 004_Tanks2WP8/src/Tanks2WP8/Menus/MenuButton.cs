@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Xna.Framework;
 using MelneLor.Controls;
-using MelneLor.GameGraphics;
 using MelneLor.Misc;
 using Tanks2WP8.Constants;
 using Tanks2WP8.Core.Misc;

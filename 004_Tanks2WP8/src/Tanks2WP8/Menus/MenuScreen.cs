@@ -1,5 +1,4 @@
 using MelneLor.Controls;
-using MelneLor.GameGraphics;
 using MelneLor.Misc;
 using Tanks2WP8.Constants;
 
@@ -28,7 +27,7 @@ namespace Tanks2WP8.Menus
 	    /// <summary>
 	    /// Back presses are passed to the background screen, which decides what to do.
 	    /// </summary>
-	    public override bool HandleBack(bool force)
+	    public override bool HandleBack(bool force = false)
 		{
 		    return BackgroundScreen.HandleBack(force, true);
 		}

@@ -24,6 +24,7 @@ using MelneLor.Animations;
 using MelneLor.Controls;
 using MelneLor.Misc;
 using NetworkTypes;
+using UnitType = Tanks2Engine.Units.UnitType;
 
 namespace Tanks2WP8.Menus
 {

@@ -6,7 +6,6 @@ using MelneLor.Misc;
 using Tanks2WP8.Constants;
 using Tanks2WP8.Core.Sprites;
 using Tanks2WP8.GameUI;
-using Tanks2WP8.Mechanics.TouchGestures;
 
 namespace Tanks2WP8.Menus
 {

@@ -7,8 +7,6 @@ using Tanks2Engine.Utilities;
 using Tanks2WP8.Constants;
 using Tanks2WP8.Core.Sprites;
 using Tanks2WP8.GameUI;
-using Tanks2WP8.GameUI.Popups;
-using Tanks2WP8.Mechanics.TouchGestures;
 using Tanks2WP8.Notifications;
 using Tanks2WP8.Platform;
 using Tanks2WP8.Tutorial;

@@ -12,7 +12,7 @@ namespace Tanks2WP8.Menus
         private float _nextAngle = MathHelper.ToRadians(15);
         private float _angle;
 
-        public SpinnerControl(ControlBasedScreen parentScreen, Control parentControl, bool large)
+        public SpinnerControl(ControlBasedScreen parentScreen, Control parentControl, bool large = false)
             : base(parentScreen, parentControl)
         {
             var spinner = new SpriteControl(

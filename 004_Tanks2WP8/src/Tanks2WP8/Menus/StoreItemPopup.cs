@@ -1,4 +1,5 @@
 using MelneLor.Controls;
+using MelneLor.Misc;
 
 using Microsoft.Xna.Framework;
 

@@ -7,6 +7,7 @@ using MelneLor.GameStateManagement;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using NetworkTypes;
+using GameStatus = NetworkTypes.GameStatus;
 using Tanks2Engine.Actions;
 using Tanks2Engine.Game;
 using Tanks2Engine.Maps;

@@ -16,7 +16,7 @@ namespace Tanks2WP8.Perks
 {
 	public class PerkItemPopup : PopoverControl
 	{
-		public PerkItemPopup(ControlBasedScreen screen, PerkUiInfo info, double? powerPercent)
+		public PerkItemPopup(ControlBasedScreen screen, PerkUiInfo info, double? powerPercent = null)
 			: base(screen)
 		{
 			// Heroes are treated as units throughout. They get the same tags, stats and voice

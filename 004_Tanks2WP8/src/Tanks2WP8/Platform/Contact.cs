@@ -1,5 +1,4 @@
 using System;
-using Tanks2Engine.Online;
 
 namespace Tanks2WP8.Platform
 {

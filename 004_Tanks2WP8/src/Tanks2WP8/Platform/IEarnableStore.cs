@@ -15,5 +15,10 @@ namespace Tanks2WP8.Platform
         
         Task SaveTransaction(EarnableTransaction transaction);
         Task DeleteTransaction(Guid transactionId);
+
+        /// <summary>
+        /// Drops a transaction the server has taken in the sync named by syncId.
+        /// </summary>
+        Task ReleaseTransaction(Guid transactionId, Guid syncId);
     }
 }

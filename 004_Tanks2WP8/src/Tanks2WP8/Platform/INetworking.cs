@@ -1,5 +1,3 @@
-using Tanks2Engine.Maps.MapSources;
-
 namespace Tanks2WP8.Platform
 {
 	/// <summary>

@@ -1,5 +1,4 @@
 using System;
-using Tanks2WP8.Loading;
 using MelneLor.GameStateManagement;
 
 namespace Tanks2WP8.Screens

@@ -1,7 +1,6 @@
 using MelneLor.Controls;
 
 using Tanks2Engine.Earnables;
-using Tanks2Engine.GameLogic;
 using Tanks2Engine.Utilities;
 
 using Tanks2WP8.Earnables;

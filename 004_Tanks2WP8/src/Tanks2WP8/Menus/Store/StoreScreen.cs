@@ -5,12 +5,10 @@ using MelneLor.Controls;
 using MelneLor.Misc;
 
 using Tanks2Engine.Earnables;
-using Tanks2Engine.GameLogic;
 using Tanks2Engine.Utilities;
 
 using Tanks2WP8.Constants;
 using Tanks2WP8.Core.Sprites;
-using Tanks2WP8.Core.Audio;
 using Tanks2WP8.Earnables;
 using Tanks2WP8.GameUI;
 using Tanks2WP8.Platform;

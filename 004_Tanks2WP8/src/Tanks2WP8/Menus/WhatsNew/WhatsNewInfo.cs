@@ -1,7 +1,6 @@
 using MelneLor.Controls;
 using Tanks2WP8.Core.Misc;
 using Tanks2WP8.Core.Sprites;
-using Tanks2WP8.Core.Utilities;
 using MelneLor.Misc;
 using Tanks2WP8.Constants;
 using Tanks2WP8.GameUI;
