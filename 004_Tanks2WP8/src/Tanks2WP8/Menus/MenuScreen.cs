@@ -27,7 +27,7 @@ namespace Tanks2WP8.Menus
 	    /// <summary>
 	    /// Back presses are passed to the background screen, which decides what to do.
 	    /// </summary>
-	    public override bool HandleBack(bool force)
+	    public override bool HandleBack(bool force = false)
 		{
 		    return BackgroundScreen.HandleBack(force, true);
 		}

@@ -1,4 +1,3 @@
-
 namespace Tanks2WP8.Platform
 {
 	/// <summary>

@@ -5,7 +5,6 @@ using MelneLor.Controls;
 using MelneLor.Misc;
 
 using Tanks2Engine.Earnables;
-using Tanks2Engine.GameLogic;
 using Tanks2Engine.Utilities;
 
 using Tanks2WP8.Constants;
