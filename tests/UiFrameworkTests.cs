@@ -193,6 +193,7 @@ namespace Tanks2Tests
             public void LogSuspiciousAction(string s) { }
             public void Assert(bool condition, string message) { }
             public void LogEvent(string eventName, params KeyValuePair<string, string>[] parameters) { }
+            public void LogError(Exception e) { }
         }
     }
 }
