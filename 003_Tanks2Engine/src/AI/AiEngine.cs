@@ -294,7 +294,7 @@ namespace Tanks2Engine.AI
             }
 
             //get all possible enemy moves to find if it is at risk
-            var enemyUnits = TurnBuilder.GetEnemyUnits(future: false);
+            var enemyUnits = TurnBuilder.GetEnemyUnits(includeWalls: false);
             foreach (var unit in enemyUnits)
             {
                 var enemyMoves = MovementLogic.FindFuturePotentialMoves(TurnBuilder, unit);

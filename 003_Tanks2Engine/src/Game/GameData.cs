@@ -187,9 +187,9 @@ namespace Tanks2Engine.Game
             // Reset the turn flags of the current player's units.
             foreach (Unit unit in Units.Where(u => u.Owner == CurrentPlayer))
             {
-                // Moved and Attacked are cleared for the player ending the turn, before MoveNumber
-                // changes whose turn it is.
-                unit.Flags &= ~(UnitFlags.Moved | UnitFlags.Attacked);
+                // Magnetized and Hover last to the end of their owner's turn: they are cleared for
+                // the player ending the turn, before MoveNumber changes whose turn it is.
+                unit.Flags &= ~UnitFlags.ClearAtEndFlags;
             }
 
             // Earn money and power.
@@ -202,7 +202,7 @@ namespace Tanks2Engine.Game
             // Clear entrenchment of the units whose turn begins.
             foreach (Unit unit in Units.Where(u => u.Owner == CurrentPlayer))
             {
-                unit.Flags &= ~(UnitFlags.Entrenched);
+                unit.Flags &= ~UnitFlags.ClearAtStartFlags;
             }
         }
 
@@ -226,14 +226,14 @@ namespace Tanks2Engine.Game
 
         private void TriggerWin()
         {
-            Status = (CurrentPlayer == 0) ? GameStatus.WhiteWon : GameStatus.RedWon;
+            Status = (CurrentPlayer == 0) ? GameStatus.Player1Won : GameStatus.Player2Won;
             TriggerGameObjective(CurrentPlayer, GameObjective.WinGame);
             TriggerGameObjective(1 - CurrentPlayer, GameObjective.LoseGame);
         }
 
         private void TriggerResign()
         {
-            Status = (CurrentPlayer == 0) ? GameStatus.WhiteResigned : GameStatus.RedResigned;
+            Status = (CurrentPlayer == 0) ? GameStatus.Player1Resigned : GameStatus.Player2Resigned;
             // An early resignation awards no objectives, and the loss is recorded only if the
             // resigner had scored city points.
             if (MoveNumber > 9)

@@ -27,7 +27,7 @@ namespace Tanks2Engine.Game
 			_game = game;
 		}
 
-		public void AdvanceToNextTurn(bool resign)
+		public void AdvanceToNextTurn(bool resign = false)
 		{
 			_game.AdvanceToNextTurn(resign);
 		}

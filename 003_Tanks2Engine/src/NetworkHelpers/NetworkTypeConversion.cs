@@ -90,7 +90,7 @@ namespace Tanks2Engine.NetworkHelpers
             networkUnit.Id = unit.Id;
             networkUnit.Owner = unit.Owner;
             networkUnit.Position = new NetworkTypes.MapPosition(unit.Position.X, unit.Position.Y);
-            networkUnit.Type = unit.Type;
+            networkUnit.Type = (NetworkTypes.UnitType)unit.Type;
             networkUnit.Flags = (int)unit.Flags;
 
             return networkUnit;
@@ -98,7 +98,7 @@ namespace Tanks2Engine.NetworkHelpers
 
         public static Units.Unit ConvertUnit(NetworkTypes.Unit unit)
         {
-            var coreUnit = new Units.Unit(unit.Type, unit.Owner)
+            var coreUnit = new Units.Unit((Units.UnitType)unit.Type, unit.Owner)
             {
                 Hp = unit.Hp,
                 Id = unit.Id,
@@ -354,7 +354,7 @@ namespace Tanks2Engine.NetworkHelpers
 
                 return new NetworkTypes.Actions.JoinGameAction()
                 {
-                   HeroType = joinAction.HeroType,
+                   HeroType = (NetworkTypes.UnitType)joinAction.HeroType,
                    ActivePerk = (int)joinAction.ActivePerk,
                    PassivePerk = (int)joinAction.PassivePerk,
                    Skin = (int)joinAction.Skin,
@@ -368,7 +368,7 @@ namespace Tanks2Engine.NetworkHelpers
                 return new NetworkTypes.Actions.BuyAction()
                 {
                     Position = new NetworkTypes.MapPosition() { X = buyAction.Position.X, Y = buyAction.Position.Y },
-                    UnitType = buyAction.UnitType,
+                    UnitType = (NetworkTypes.UnitType)buyAction.UnitType,
                     UnitId = buyAction.UnitId,
                 };
             }

@@ -15,6 +15,24 @@ namespace Tanks2Engine.Objectives
         private static readonly Dictionary<GameObjective, GameObjectiveInfo> Objectives = new Dictionary<GameObjective, GameObjectiveInfo>
         {
             {
+                GameObjective.WinGame, new GameObjectiveInfo
+                {
+                    SinglePlayerXp = 200,
+                    SinglePlayerCoins = 2,
+                    MultiplayerXp = 500,
+                    MultiplayerCoins = 5,
+                    IsSingleInstance = true
+                }
+            },
+            {
+                GameObjective.LoseGame, new GameObjectiveInfo
+                {
+                    SinglePlayerXp = 50,
+                    MultiplayerXp = 100,
+                    IsSingleInstance = true
+                }
+            },
+            {
                 GameObjective.BeatOpponent, new GameObjectiveInfo
                 {
                     SinglePlayerXp = 400,

@@ -8,6 +8,9 @@ namespace Tanks2Engine.Units
         Melee,
         Ranged,
         Heal,
-        Magnet
+        Magnet,
+
+        // The name CombatLogic uses for melee: attacks that get return fire, Berserk and Shield.
+        Normal = Melee
     }
 }

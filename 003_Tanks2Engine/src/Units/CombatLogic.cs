@@ -1,11 +1,9 @@
-using NetworkTypes;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.Contracts;
 using System.Linq;
 
 
-using Tanks2Engine.Exceptions;
 using Tanks2Engine.Maps;
 using Tanks2Engine.Utilities;
 using Tanks2Engine.Actions;
@@ -238,7 +236,7 @@ namespace Tanks2Engine.Units
         /// <param name="attacker">Unit to do the attack</param>
         /// <param name="attackTarget">Target of the attack</param>
         /// <returns>Results for every unit affected by the attack</returns>
-        public static List<CombatResult> GetCombatResults(TurnBuilder turnBuilder, Unit attacker, MapPosition attackTarget, FastRandom rand)
+        public static List<CombatResult> GetCombatResults(TurnBuilder turnBuilder, Unit attacker, MapPosition attackTarget, FastRandom rand = null)
         {
             List<CombatResult> ret = new List<CombatResult>();
 
@@ -283,7 +281,7 @@ namespace Tanks2Engine.Units
         /// <param name="attacker">Attacker unit.</param>
         /// <param name="defender">Unit to be attacked.</param>
         /// <param name="results">Collection of combat results</param>
-        public static void HandleAttack(TurnBuilder turnBuilder, Unit attacker, Unit defender, List<CombatResult> results, bool isCriticalHit, FastRandom rand)
+        public static void HandleAttack(TurnBuilder turnBuilder, Unit attacker, Unit defender, List<CombatResult> results, bool isCriticalHit, FastRandom rand = null)
         {
             // Empty tiles and the attacker's own tile inside a splash are skipped silently.
             if (defender == null || defender.Id == attacker.Id)

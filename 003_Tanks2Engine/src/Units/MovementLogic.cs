@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using Tanks2Engine.Exceptions;
 using Tanks2Engine.Maps;
 using Tanks2Engine.Perks;
 using Tanks2Engine.Config;
