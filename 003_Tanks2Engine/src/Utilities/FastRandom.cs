@@ -19,7 +19,8 @@ namespace Tanks2Engine.Utilities
 
         public FastRandom(int seed)
         {
-            _x = (uint)seed;
+            // Spread the seed over all the bits, so that near seeds give different first draws.
+            _x = (uint)seed * 2654435769u;
             _y = 842502087;
             _z = 3579807591;
             _w = 273326509;
