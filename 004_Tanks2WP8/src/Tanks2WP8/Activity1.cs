@@ -26,9 +26,9 @@ namespace Tanks2WP8
         MainLauncher = true,
         Icon = "@drawable/launcher",
         Theme = "@style/Theme.Splash",
-        LaunchMode = Android.Content.PM.LaunchMode.SingleTask,
-        ScreenOrientation = Android.Content.PM.ScreenOrientation.Portrait,
-        ConfigurationChanges = Android.Content.PM.ConfigChanges.Orientation | Android.Content.PM.ConfigChanges.KeyboardHidden | Android.Content.PM.ConfigChanges.Keyboard)]
+        LaunchMode = global::Android.Content.PM.LaunchMode.SingleTask,
+        ScreenOrientation = global::Android.Content.PM.ScreenOrientation.Portrait,
+        ConfigurationChanges = global::Android.Content.PM.ConfigChanges.Orientation | global::Android.Content.PM.ConfigChanges.KeyboardHidden | global::Android.Content.PM.ConfigChanges.Keyboard)]
     public class Activity1 : AndroidGameActivity, IPlatformUiFactory
     {
         /// <summary>
@@ -122,14 +122,14 @@ namespace Tanks2WP8
 
         protected override void OnNewIntent(Intent intent)
         {
-            Android.Util.Log.Info("STNotification", "Intent received");
+            global::Android.Util.Log.Info("STNotification", "Intent received");
             base.OnNewIntent(intent);
 
             // Extras are only acted on once the game has launched; an intent that arrives earlier
             // is logged and otherwise ignored.
             if (_game.HasLaunched && intent != null && intent.Extras != null)
             {
-                Android.Util.Log.Info("STNotification", "Relaunching to " + intent.Extras.GetString("param"));
+                global::Android.Util.Log.Info("STNotification", "Relaunching to " + intent.Extras.GetString("param"));
                 _game.RelaunchTo(intent.Extras.GetString("param"));
             }
         }
