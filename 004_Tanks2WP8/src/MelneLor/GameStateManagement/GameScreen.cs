@@ -1,3 +1,4 @@
+using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input.Touch;
 using MelneLor.Controls;
@@ -76,6 +77,15 @@ namespace MelneLor.GameStateManagement
         {
             IsExiting = true;
             ScreenManager.RemoveScreen(this);
+            if (Exit != null)
+            {
+                Exit(this, EventArgs.Empty);
+            }
         }
+
+        /// <summary>
+        /// Raised when the screen exits, so work it started (a looping sound) can stop.
+        /// </summary>
+        public event EventHandler Exit;
     }
 }

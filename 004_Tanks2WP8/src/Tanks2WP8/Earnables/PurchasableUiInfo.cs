@@ -25,11 +25,11 @@ namespace Tanks2WP8.Earnables
 
       // The XP boosts and GoldNugget have no picture, so callers must allow a null Sprite for
       // them.
-      Info[Purchasable.XPDouble] = new PurchasableUiInfo { Sprite = null };
-      Info[Purchasable.XPx4] = new PurchasableUiInfo { Sprite = null };
-      Info[Purchasable.XPx10] = new PurchasableUiInfo { Sprite = null };
-      Info[Purchasable.GoldNugget] = new PurchasableUiInfo { Sprite = null };
-      Info[Purchasable.RemoveAds] = new PurchasableUiInfo
+      Info[Purchasable.EarnXpFaster] = new PurchasableUiInfo { Sprite = null };
+      Info[Purchasable.EarnXpFaster] = new PurchasableUiInfo { Sprite = null };
+      Info[Purchasable.EarnXpFaster] = new PurchasableUiInfo { Sprite = null };
+      Info[Purchasable.GoldCoins] = new PurchasableUiInfo { Sprite = null };
+      Info[Purchasable.TurnOffAds] = new PurchasableUiInfo
       {
         Sprite = storeSheet.GetSprite("RemoveAds")
       };
@@ -37,7 +37,7 @@ namespace Tanks2WP8.Earnables
       {
         Sprite = storeSheet.GetSprite("CamoUnits")
       };
-      Info[Purchasable.XP10X] = new PurchasableUiInfo
+      Info[Purchasable.EarnXpFaster] = new PurchasableUiInfo
       {
         Sprite = storeSheet.GetSprite("XP10X")
       };
@@ -53,12 +53,12 @@ namespace Tanks2WP8.Earnables
         Sprite = storeSheet.GetSprite("MysteryBox"),
         SmallSprite = storeSheet.GetSprite("MysteryBoxSmall")
       };
-      Info[Purchasable.GoldBullion] = new PurchasableUiInfo
+      Info[Purchasable.GoldBar] = new PurchasableUiInfo
       {
         Sprite = storeSheet.GetSprite("GoldBar"),
         SmallSprite = storeSheet.GetSprite("GoldBarSmall")
       };
-      Info[Purchasable.GoldSafe] = new PurchasableUiInfo
+      Info[Purchasable.GoldChest] = new PurchasableUiInfo
       {
         Sprite = storeSheet.GetSprite("GoldChest"),
         SmallSprite = storeSheet.GetSprite("GoldChestSmall")

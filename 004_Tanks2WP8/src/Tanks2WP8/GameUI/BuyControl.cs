@@ -35,11 +35,11 @@ namespace Tanks2WP8.GameUI
             var playerIndex = 0;
             // The Scout button is kept so tutorial mode can highlight it.
             _scoutUnitControl = AddBuyButton(UnitType.Scout, ref playerIndex);
-            AddBuyButton(UnitType.Sapper, ref playerIndex);
-            AddBuyButton(UnitType.Soldier, ref playerIndex);
-            AddBuyButton(UnitType.Sorcerer, ref playerIndex);
-            AddBuyButton(UnitType.Monk, ref playerIndex);
-            AddBuyButton(UnitType.Druid, ref playerIndex);
+            AddBuyButton(UnitType.Tank, ref playerIndex);
+            AddBuyButton(UnitType.ThunderArtillery, ref playerIndex);
+            AddBuyButton(UnitType.Javelin, ref playerIndex);
+            AddBuyButton(UnitType.FlakCannon, ref playerIndex);
+            AddBuyButton(UnitType.Bomber, ref playerIndex);
 
             var heroHighlight = new SpriteControl(screen, this, SpriteSheet.GetSheet("Popover2").GetSprite("Buy_HeroHighlight"));
             heroHighlight.RelativePositionInVixels = new Vector2(66f, 602f);
@@ -48,8 +48,8 @@ namespace Tanks2WP8.GameUI
             var heroLabelText = new TextBlock(screen, this, "HERO UNIT", FontSize.Small, UIConstants.TextColor);
             heroLabelText.RelativePositionInVixels = new Vector2(582f, 608f);
             // The hero takes slot 6, the left column at y 600, under the highlight at y 602. A
-            // Scout hero is shown as BeateriHero instead.
-            this.AddBuyButton(turnBuilder.Game.PlayerStats[turnBuilder.CurrentPlayer].HeroUnit == UnitType.Scout ? UnitType.BeateriHero : turnBuilder.Game.PlayerStats[turnBuilder.CurrentPlayer].HeroUnit, ref playerIndex);
+            // Scout hero is shown as Commando instead.
+            this.AddBuyButton(turnBuilder.Game.PlayerStats[turnBuilder.CurrentPlayer].HeroUnit == UnitType.Scout ? UnitType.Commando : turnBuilder.Game.PlayerStats[turnBuilder.CurrentPlayer].HeroUnit, ref playerIndex);
             this._titleFont = FontManager.Instance.GetFont(FontSize.Large);
         }
 

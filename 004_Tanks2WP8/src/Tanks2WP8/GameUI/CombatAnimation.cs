@@ -83,19 +83,19 @@ namespace Tanks2WP8.GameUI
                     return SetupProjectile("ProjectileMedium", new Vector2(20, -10), map, hud, start, end, 1, "CommandoAttack");
                 case UnitType.Tank:
                     return SetupProjectile("ProjectileMedium", new Vector2(15, -10), map, hud, start, end, 1, "TankAttack");
-                case UnitType.Antiair:
+                case UnitType.FlakCannon:
                     // Count 2 or 3 gives a volley. The spacing value is passed on, but the
                     // sideways distance is fixed inside SetupProjectile.
                     return SetupProjectile("ProjectileSmall", 2, 20, map, hud, start, end, 1, "AntiairAttack");
                 case UnitType.Javelin:
                     return SetupProjectile("ProjectileLarge", map, hud, start, end, 1, "JavelinAttack");
-                case UnitType.Artillery:
+                case UnitType.ThunderArtillery:
                     return SetupProjectile("ProjectileSmall", 3, 20, map, hud, start, end, 1, "ArtilleryAttack");
                 case UnitType.Mech:
                     return SetupProjectile("ProjectileSmall", 2, 90, map, hud, start, end, 1, "MechAttack");
                 case UnitType.Scout:
                     return SetupProjectile("ProjectileSmall", map, hud, start, end, 1, "ScoutAttack");
-                case UnitType.Drone:
+                case UnitType.DroneSwarm:
                     return SetupProjectile("ProjectileLaser", 3, 40, map, hud, start, end, 1, "DroneAttack");
                 case UnitType.MDV:
                     return SetupProjectile("ProjectileOrb", map, hud, start, end, 1, "MDVAttack");
@@ -124,9 +124,9 @@ namespace Tanks2WP8.GameUI
             switch (perk)
             {
                 case ActivePerk.Heal:
-                case ActivePerk.Airstrike:
+                case ActivePerk.AirStrike:
                     return SetupProjectile("ProjectileLaser", map, hud, start, end, 0.4f, null);
-                case ActivePerk.MissileStrike:
+                case ActivePerk.Magnet:
                     return SetupProjectile("ProjectileOrb", map, hud, start, end, 0.4f, null);
                 default:
                     throw new Exception("Unsupported perk type.");
@@ -264,7 +264,7 @@ namespace Tanks2WP8.GameUI
         /// <param name="attackingUnit"> Attacking unit. </param>
         /// <param name="offset"> Optional offset. </param>
         /// <returns> Hit animation. </returns>
-        public static IAnimation CreateProjectileHitAnimation(Control control, UnitType attackingUnit, Vector2? offset)
+        public static IAnimation CreateProjectileHitAnimation(Control control, UnitType attackingUnit, Vector2? offset = null)
         {
             // Every case but Medic uses the same smoke, fireball, explosion and spark set. Only
             // the sound and the explosion size, colours and last argument change.
@@ -311,7 +311,7 @@ namespace Tanks2WP8.GameUI
                     animations.Add(new ExplosionParticleEffect(control, 0.75f, Color.White, Color.White, 1){Duration = TimeSpan.FromSeconds(0.35f)});
                     animations.Add(new SparkParticleEffect(control){Duration = TimeSpan.FromSeconds(0.3f)});
                     break;
-                case UnitType.Antiair:
+                case UnitType.FlakCannon:
                     
                     animations.Add(new ActionAnimation(
                         () =>
@@ -334,7 +334,7 @@ namespace Tanks2WP8.GameUI
                     animations.Add(new ExplosionParticleEffect(control, 1.3f, Color.White, Color.White, 1){Duration = TimeSpan.FromSeconds(0.35f)});
                     animations.Add(new SparkParticleEffect(control){Duration = TimeSpan.FromSeconds(0.3f)});
                     break;
-                case UnitType.Artillery:
+                case UnitType.ThunderArtillery:
 
                     animations.Add(new ActionAnimation(
                         () =>
@@ -369,7 +369,7 @@ namespace Tanks2WP8.GameUI
                     animations.Add(new ExplosionParticleEffect(control, 0.4f, Color.White, Color.White, 1){Duration = TimeSpan.FromSeconds(0.35f)});
                     animations.Add(new SparkParticleEffect(control){Duration = TimeSpan.FromSeconds(0.3f)});
                     break; 
-                case UnitType.Drone:
+                case UnitType.DroneSwarm:
 
                     animations.Add(new ActionAnimation(
                         () =>
@@ -475,7 +475,7 @@ namespace Tanks2WP8.GameUI
                                        new ExplosionParticleEffect(control, 1.0f, Color.White, Color.White, 1){Duration = TimeSpan.FromSeconds(0.35f)},
                                        new SparkParticleEffect(control){Duration = TimeSpan.FromSeconds(0.3f)}));
                     break;
-                case UnitType.Antiair:
+                case UnitType.FlakCannon:
                     
                     animations.Add(new AnimationGroup(
                                        new ActionAnimation(
@@ -501,7 +501,7 @@ namespace Tanks2WP8.GameUI
                                        new ExplosionParticleEffect(control, 1.0f, Color.White, Color.White, 1){Duration = TimeSpan.FromSeconds(0.35f)},
                                        new SparkParticleEffect(control){Duration = TimeSpan.FromSeconds(0.3f)}));
                     break;
-                case UnitType.Artillery:
+                case UnitType.ThunderArtillery:
 
                     animations.Add(new AnimationGroup(
                                        new ActionAnimation(
@@ -540,7 +540,7 @@ namespace Tanks2WP8.GameUI
                                        new ExplosionParticleEffect(control, 1.0f, Color.White, Color.White, 1){Duration = TimeSpan.FromSeconds(0.35f)},
                                        new SparkParticleEffect(control){Duration = TimeSpan.FromSeconds(0.3f)}));
                     break;
-                case UnitType.Drone:
+                case UnitType.DroneSwarm:
                     animations.Add(new AnimationGroup(
                                        new ActionAnimation(
                                            () =>

@@ -6,7 +6,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input.Touch;
 using Tanks2WP8.Core;
 using Tanks2WP8.Core.Sprites;
-using Tanks2WP8.GameScreens;
 using Tanks2Engine.Utilities;
 using MelneLor;
 

@@ -39,27 +39,27 @@ namespace Tanks2WP8.GameUI
             switch (_unitType)
             {
                 //These are the extreme cases
-                case UnitType.Bigfoot: //Really big dust clouds!
+                case UnitType.Tank: //Really big dust clouds!
                     scale = 0.6f;
                     speed = resolutionProvider.VixelToPixel(2f);
                     particleAge = 500;
                     break;
-                case UnitType.Speeder: //Wispy, light dust clouds
+                case UnitType.Scout: //Wispy, light dust clouds
                     scale = 0.3f;
                     speed = resolutionProvider.VixelToPixel(1f);
                     particleAge = 500;
                     break;
-                case UnitType.Segmented: //Wispy, light dust clouds
+                case UnitType.Mech: //Wispy, light dust clouds
                     scale = 0.3f;
                     speed = resolutionProvider.VixelToPixel(2f);
                     particleAge = 700;
                     break;
-                case UnitType.Dozer: //Very heavy dust clouds
+                case UnitType.ThunderArtillery: //Very heavy dust clouds
                     scale = 0.6f;
                     speed = resolutionProvider.VixelToPixel(2f);
                     particleAge = 500;
                     break;
-                case UnitType.Harvester:
+                case UnitType.MDV:
                     scale = 0.25f;
                     speed = resolutionProvider.VixelToPixel(0.8f);
                     particleAge = 460;
@@ -97,23 +97,19 @@ namespace Tanks2WP8.GameUI
             if (_particleEffect != null)
                 switch (type)
                 {
-                    case TerrainType.HillsA:
-                    case TerrainType.HillsB:
+                    case TerrainType.Mountains:
                         _colorModifier.Color = Color.Brown;
                         break;
                     case TerrainType.Desert:
                         _colorModifier.Color = Color.DarkGoldenrod;
                         break;
-                    case TerrainType.Grass:
+                    case TerrainType.Plains:
                         _colorModifier.Color = Color.DarkGreen;
                         break;
-                    case TerrainType.Mud:
+                    case TerrainType.Forest:
                         _colorModifier.Color = Color.DarkBlue;
                         break;
-                    case TerrainType.Snow:
-                        _colorModifier.Color = Color.LightGreen;
-                        break;
-                    case TerrainType.Road:
+                    case TerrainType.Roads:
                         _colorModifier.Color = Color.DarkGray;
                         break;
                     case TerrainType.City:

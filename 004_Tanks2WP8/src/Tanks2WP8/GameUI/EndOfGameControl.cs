@@ -81,8 +81,8 @@ namespace Tanks2WP8.GameUI
             _win = _turnBuilder == null || _turnBuilder.IsWinner(_playerIndex);
             // Resolves to 0 or 1 for the resigning player's index and -1 when nobody resigned or
             // there is no turn builder; later code compares this value to _playerIndex.
-            _playerResigned = _turnBuilder != null ? _turnBuilder.Game.Status == GameStatus.Player0Resigned ? 0 :
-                _turnBuilder.Game.Status == GameStatus.Player1Resigned ? 1 : -1 : -1;
+            _playerResigned = _turnBuilder != null ? _turnBuilder.Game.Status == GameStatus.Player1Resigned ? 0 :
+                _turnBuilder.Game.Status == GameStatus.Player2Resigned ? 1 : -1 : -1;
 
             // The win or lose sound is skipped only for a resignation within the first two moves,
             // which the score stage also shows as a draw.
@@ -96,14 +96,16 @@ namespace Tanks2WP8.GameUI
                 {
                     {"GAME VICTORY", new [] { GameObjective.WinGame}},
                     {"GAME DEFEAT", new [] { GameObjective.LoseGame}},
-                    {"UNITS KILLED", new [] { GameObjective.KillUnit }},
-                    {"MAGNETIZED UNITS KILLED", new [] { GameObjective.KillMagnetizedUnit}},
-                    {"HEROES KILLED", new [] { GameObjective.KillHero}},
-                    {"HEROES KILLED BY HERO", new [] { GameObjective.KillHeroByHero}},
-                    {"CITIES CAPTURED", new [] { GameObjective.CaptureCity}},
-                    {"BARRACKS CAPTURED", new [] { GameObjective.CaptureBarracks}},
-                    {"PERKS USED", new [] { GameObjective.UsePerk}},
-                    {"EVERY UNIT TYPE PLAYED", new [] { GameObjective.UseUnitType}},
+                    {"OPPONENT BEATEN", new [] { GameObjective.BeatOpponent}},
+                    {"WON WITH MORE CITIES", new [] { GameObjective.WinWithMoreCities}},
+                    {"UNITS KILLED", new [] { GameObjective.Destroy }},
+                    {"CITIES CAPTURED", new [] { GameObjective.CaptureCities}},
+                    {"MULTIPLE CAPTURES", new [] { GameObjective.MultiCapture}},
+                    {"BARRACKS CAPTURED", new [] { GameObjective.CreateBases}},
+                    {"ROWS FILLED", new [] { GameObjective.FillRow}},
+                    {"MAP FILLED", new [] { GameObjective.FillMap}},
+                    {"COINS EARNED", new [] { GameObjective.EarnCoins}},
+                    {"POWER EARNED", new [] { GameObjective.EarnPower}},
                 };
 
             this._hasDoubleDown = turnBuilder.Game.PlayerStats[playerIndex].PassivePerk == PassivePerk.DoubleDown;
@@ -382,13 +384,13 @@ namespace Tanks2WP8.GameUI
                         var enemyKills = 0;
                         if (_turnBuilder.Game.PlayerStats[_playerIndex].ObjectivesEarned!=null)
                         {
-                            teamKills = _turnBuilder.Game.PlayerStats[_playerIndex].ObjectivesEarned.Count(o => o == GameObjective.KillUnit);
+                            teamKills = _turnBuilder.Game.PlayerStats[_playerIndex].ObjectivesEarned.Count(o => o == GameObjective.Destroy);
                         }
                         // 1 - _playerIndex assumes exactly two players, indexed 0 and 1. Deaths
                         // are the opponent's KillUnit count.
                         if (_turnBuilder.Game.PlayerStats[1 - _playerIndex].ObjectivesEarned != null)
                         {
-                            enemyKills = _turnBuilder.Game.PlayerStats[1 - _playerIndex].ObjectivesEarned.Count(o => o == GameObjective.KillUnit);
+                            enemyKills = _turnBuilder.Game.PlayerStats[1 - _playerIndex].ObjectivesEarned.Count(o => o == GameObjective.Destroy);
                         }
 
                         var kills = new StyledTextBlock(this._parentScreen, sectionBackground, teamKills.ToString(), "KILLS",
@@ -836,7 +838,7 @@ namespace Tanks2WP8.GameUI
 
                                     if (this._hasXpBoost)
                                     {
-                                        xpBoostIcon = new SpriteControl(Screen, xpLabel, PurchasableUiInfo.GetInfo(Purchasable.XpBoost).Sprite)
+                                        xpBoostIcon = new SpriteControl(Screen, xpLabel, PurchasableUiInfo.GetInfo(Purchasable.EarnXpFaster).Sprite)
                                         {
                                             Scale = 0
                                         };

@@ -84,7 +84,7 @@ namespace Tanks2WP8.GameUI
 			MenuButton button;
 			if (isPlayerTurn)
 			{
-				info  = PurchasableInfo.GetInfo(Purchasable.RefillCoins);
+				info  = PurchasableInfo.GetInfo(Purchasable.RedoTurn);
 				button = new MenuButton(screen,this,info);
 
 				button.RelativePositionInVixels = new Vector2(82, y);
@@ -96,7 +96,7 @@ namespace Tanks2WP8.GameUI
 					// In the tutorial the purchase is never made, so the button does nothing. The
 					// menu is closed before RedoTurn is raised, and only when a handler is
 					// attached.
-					if (!isTutorialMode && PurchaseHandler.HandlePurchase(Screen, Purchasable.RefillCoins))
+					if (!isTutorialMode && PurchaseHandler.HandlePurchase(Screen, Purchasable.RedoTurn))
 					{
 						if (RedoTurn != null)
 						{
@@ -107,14 +107,14 @@ namespace Tanks2WP8.GameUI
 				};
 				y += buyCoins.HeightInVixels + 18;
 
-				info = PurchasableInfo.GetInfo(Purchasable.RandomPlayTurn);
+				info = PurchasableInfo.GetInfo(Purchasable.PlayTurnForMe);
 				button = new MenuButton(screen, this, info);
 				button.RelativePositionInVixels = new Vector2(82, y);
 				button.IsEnabled = true;
 				var playForMe = button;
 				playForMe.Clicked += (object sender, TimedEventArgs args) =>
 				{
-					if (!isTutorialMode && PurchaseHandler.HandlePurchase(Screen, Purchasable.RandomPlayTurn))
+					if (!isTutorialMode && PurchaseHandler.HandlePurchase(Screen, Purchasable.PlayTurnForMe))
 					{
 						if (PlayForMe != null)
 						{
@@ -128,14 +128,14 @@ namespace Tanks2WP8.GameUI
 
 				if (isAiOpponent)
 				{
-					info = PurchasableInfo.GetInfo(Purchasable.DefensivePosture);
+					info = PurchasableInfo.GetInfo(Purchasable.BoostPower);
 					_boostPower = new MenuButton(screen,this,info);
 					_boostPower.RelativePositionInVixels = new Vector2(82,y);
 					_boostPower.Clicked += (object sy, TimedEventArgs ey) =>
 					{
 				        // Unlike the other buttons, the tutorial skips payment here and applies
 				        // the boost for free.
-				        if (isTutorialMode || PurchaseHandler.HandlePurchase(Screen, Purchasable.DefensivePosture))
+				        if (isTutorialMode || PurchaseHandler.HandlePurchase(Screen, Purchasable.BoostPower))
 				        {
 				            if (BoostPower != null)
 				            {

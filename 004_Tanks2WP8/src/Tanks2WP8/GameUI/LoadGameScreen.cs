@@ -16,7 +16,6 @@ using Tanks2WP8.Maps;
 using Tanks2WP8.Menus;
 using Tanks2WP8.Networking;
 using Tanks2WP8.Platform;
-using Tanks2WP8.UI;
 
 namespace Tanks2WP8.GameUI
 {

@@ -2,7 +2,6 @@ using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using MelneLor.Controls;
-using Tanks2WP8.AssetLoading;
 using Tanks2WP8.Core.Sprites;
 using Tanks2Engine.Maps;
 using Tanks2WP8.Maps;

@@ -88,7 +88,7 @@ namespace Tanks2WP8.GameUI
         /// Lays out title, wrapped text and buttons from the top, then sizes the container to fit.
         /// Text must be set before this call, since wrapping happens here.
         /// </summary>
-        public void UpdateLayout(bool centerOnResize)
+        public void UpdateLayout(bool centerOnResize = false)
         {
 
             float maxWidthRatio = 0.8f;

@@ -177,9 +177,9 @@ namespace Tanks2WP8.GameUI
         {
             switch(attackType)
             {
-                case AttackType.HitPointRecovery:
+                case AttackType.Heal:
                     return "HEAL";
-                case AttackType.MagnetAttract:
+                case AttackType.Magnet:
                     return "MAGNET";
                 default:
                     return "ATTACK";
@@ -190,12 +190,11 @@ namespace Tanks2WP8.GameUI
         {
             switch(attackType)
             {
-                case AttackType.HitPointRecovery:
+                case AttackType.Heal:
                     return "Attack_HealIcon";
-                case AttackType.RangedDirect:
-                case AttackType.RangedIndirect:
+                case AttackType.Ranged:
                     return "Attack_AttackMeleeIcon";
-                case AttackType.MagnetAttract:
+                case AttackType.Magnet:
                     return "Attack_MagnetIcon";
                 default:
                     return "Attack_AttackMeleeIcon";

@@ -17,7 +17,6 @@ using Tanks2Engine.Game;
 using Tanks2Engine.Utilities;
 using Tanks2Engine.Actions;
 using Tanks2Engine.Units;
-using Tanks2Engine.Tiles;
 using Tanks2Engine.Earnables;
 using Tanks2Engine.Objectives;
 using Tanks2Engine.Perks;
@@ -346,7 +345,7 @@ namespace Tanks2WP8.GameUI
 		private void OnPlayForMe(object sender, EventArgs eventArgs)
 		{
 			SoundManager.Instance.PlayEffect("Power");
-            PerkAnimations.CreatePerkTitleAnimation(this, PurchasableInfo.GetInfo(Purchasable.PlayForMe).Name.ToUpper(), false).Start();
+            PerkAnimations.CreatePerkTitleAnimation(this, PurchasableInfo.GetInfo(Purchasable.PlayTurnForMe).Name.ToUpper(), false).Start();
             // The AI computes the player's turn from the turn built so far, on a background thread
             // that Update polls.
             Mode = GameMode.PlayingForMe;
@@ -724,7 +723,7 @@ namespace Tanks2WP8.GameUI
 							SimulateLocalAction(new ChargePerkAction());
 							break;
 						}
-					case ActivePerk.WeaponsFree:
+					case ActivePerk.DoubleDamage:
 						{
 							SimulateLocalAction(new WeaponsFreePerkAction());
 							break;
@@ -837,7 +836,7 @@ namespace Tanks2WP8.GameUI
 				}
 				else if (_turnBuilder.Game.Units.Count(x => x.Owner == _roundState.PlayerIndex) == 0 &&
 						 _turnBuilder.GetOwnedBarracks(_roundState.PlayerIndex).Count > 0 &&
-						 _turnBuilder.CanBuyUnitOfType(UnitType.Soldier))
+						 _turnBuilder.CanBuyUnitOfType(UnitType.Scout))
 				{
 					var popup = new DialogPopup(this, "PLAY TURN", "You haven't created any units. Are you sure you want to submit your turn?", "PLAY", true);
 					popup.ActionPressed += (sx, ex) =>
@@ -1182,7 +1181,7 @@ namespace Tanks2WP8.GameUI
 
             // Double or nothing: a win with 30 XP and 10 coins pays 60 and 20, and a loss pays 0
             // and 0.
-            if (_roundState.CurrentState.PlayerStats[_roundState.PlayerIndex].PassivePerk == PassivePerk.DoubleOrNothing)
+            if (_roundState.CurrentState.PlayerStats[_roundState.PlayerIndex].PassivePerk == PassivePerk.DoubleDown)
             {
                 if (_turnBuilder.IsWinner(_roundState.PlayerIndex))
                 {
@@ -1197,7 +1196,7 @@ namespace Tanks2WP8.GameUI
             }
 
             // Applied after doubling, and to XP only. The result is truncated to an int.
-            if (EarnableManager.Instance.HasDurable(DurablePurchase.Binoculars))
+            if (EarnableManager.Instance.HasDurable(DurablePurchase.XpBoost))
             {
                 xp = (int)(xp * GameConfig.Instance.XpBoostFactor);
             }

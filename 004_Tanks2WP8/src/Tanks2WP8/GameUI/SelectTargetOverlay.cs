@@ -41,7 +41,7 @@ namespace Tanks2WP8.GameUI
         protected abstract void ComputeAoE(OverlayColor[,] attackState);
         #endregion
 
-        protected SelectTargetOverlay(MapControl map, GameData game, MapPositionSet possibleAttackPositions, MapPositionSet attacksThatDoDamage, MapPosition? attackTarget)
+        protected SelectTargetOverlay(MapControl map, GameData game, MapPositionSet possibleAttackPositions, MapPositionSet attacksThatDoDamage, MapPosition? attackTarget = null)
             : base (map.Screen, map)
         {
             _attacksThatDoDamage = attacksThatDoDamage;

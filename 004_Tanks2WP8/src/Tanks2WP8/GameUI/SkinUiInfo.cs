@@ -18,22 +18,22 @@ namespace Tanks2WP8.GameUI
         {
             // Camo stays locked until the durable purchase is owned; the default skin is never
             // locked.
-            var hasCamo = EarnableManager.Instance.HasDurable(DurablePurchase.SkinCamo);
+            var hasCamo = EarnableManager.Instance.HasDurable(DurablePurchase.CamoUnits);
             var items = new List<SkinUiInfo>();
             items.Add(new SkinUiInfo()
             {
                 Name = "Default",
-                Skin = Skin.Regular,
-                Sprite = UnitUI.GetUI(UnitType.T1, UnitUIMode.Outline, true).Sprite,
+                Skin = Skin.Default,
+                Sprite = UnitUI.GetUI(UnitType.Tank, UnitUIMode.Outline, true).Sprite,
             });
 
             items.Add(new SkinUiInfo()
             {
                 Name = "Camo",
-                Skin = Skin.Camo,
+                Skin = Skin.Camouflage,
                 Locked = !hasCamo,
-                Sprite = UnitUI.GetUI(UnitType.T1, UnitUIMode.Outline, Skin.Camo, true).Sprite,
-                Purchase = Purchasable.DurableSkinCamo,
+                Sprite = UnitUI.GetUI(UnitType.Tank, UnitUIMode.Outline, Skin.Camouflage, true).Sprite,
+                Purchase = Purchasable.CamoUnits,
             });
 
             return items;

@@ -10,7 +10,7 @@ namespace Tanks2WP8.GameUI
 {
     public class SmokeParticleEffect : ParticleEffectAnimation
     {
-        public SmokeParticleEffect(Control parentControl, Vector2? offset, bool isOnTop) : base(parentControl, isOnTop, parentControl.Parent)
+        public SmokeParticleEffect(Control parentControl, Vector2? offset = null, bool isOnTop = true) : base(parentControl, isOnTop, parentControl.Parent)
         {
             Offset = offset;
         }

@@ -245,7 +245,7 @@ namespace Tanks2WP8.GameUI
 
             // This shadow is offset by 10 vixels and pulses in scale between 0.9 and 1.1 over
             // time. It is drawn before the unit so that it appears underneath.
-            if (Unit.Flags.HasFlag(UnitFlags.SeeInFogOfWar) && !HasMoved)
+            if (Unit.Flags.HasFlag(UnitFlags.Hover) && !HasMoved)
             {
                 sprite.Draw(spriteBatch, gameTime, pos + ResolutionProvider.VixelToPixel(new Vector2(10, 10)), Rotation,
                     Microsoft.Xna.Framework.Color.Black*0.2f, 1 + 0.1f*(float) Math.Sin(gameTime.TotalGameTime.TotalSeconds));
@@ -273,14 +273,14 @@ namespace Tanks2WP8.GameUI
                     abs.Y + abs.Height - ResolutionProvider.VixelToPixel(40))), spriteColor);
             }
 
-            if (Unit.Flags.HasFlag(UnitFlags.Magnetize))
+            if (Unit.Flags.HasFlag(UnitFlags.Magnetized))
             {
                 SpriteSheet.GetSheet("HUD").GetSprite("Overlay_MagnetIcon").Draw(spriteBatch, gameTime,
                 Utilities.Floor(new Vector2(abs.X + ResolutionProvider.VixelToPixel(WidthInVixels - 40),
                     abs.Y + abs.Height - ResolutionProvider.VixelToPixel(40))), spriteColor);
             }
 
-            if (Unit.Flags.HasFlag(UnitFlags.SeeInFogOfWar) && !HasMoved)
+            if (Unit.Flags.HasFlag(UnitFlags.Hover) && !HasMoved)
             {
                 SpriteSheet.GetSheet("HUD").GetSprite("Overlay_HoverIcon").Draw(spriteBatch, gameTime,
                 Utilities.Floor(new Vector2(abs.X + ResolutionProvider.VixelToPixel(WidthInVixels - 40),

@@ -158,8 +158,8 @@ namespace Tanks2WP8.GameUI
                 if (map[column, row + 1] == TerrainType.Wall)
                     value += 8;
 
-            // For an isolated wall, the surrounding water or bridge cells and land cells vote for
-            // a direction. Water or bridge to the sides, or land above and below, push the count
+            // For an isolated wall, the surrounding water cells and plains cells vote for
+            // a direction. Water to the sides, or plains above and below, push the count
             // up and favour "LeftRight". The opposite pattern favours "UpDownConnected". A tie
             // also gives "LeftRight".
             if (value == 0)
@@ -167,27 +167,27 @@ namespace Tanks2WP8.GameUI
                 var count = 0;
 
                 if (column > 0)
-                    if (map[column - 1, row] == TerrainType.Water || map[column - 1, row] == TerrainType.Bridge)
+                    if (map[column - 1, row] == TerrainType.Water)
                         count += 1;
-                    else if (map[column - 1, row] == TerrainType.Land)
+                    else if (map[column - 1, row] == TerrainType.Plains)
                         count -= 1;
 
                 if (column < width - 1)
-                    if (map[column + 1, row] == TerrainType.Water || map[column + 1, row] == TerrainType.Bridge)
+                    if (map[column + 1, row] == TerrainType.Water)
                         count += 1;
-                    else if (map[column + 1, row] == TerrainType.Land)
+                    else if (map[column + 1, row] == TerrainType.Plains)
                         count -= 1;
 
                 if (row > 0)
-                    if (map[column, row - 1] == TerrainType.Water || map[column, row - 1] == TerrainType.Bridge)
+                    if (map[column, row - 1] == TerrainType.Water)
                         count -= 1;
-                    else if (map[column, row - 1] == TerrainType.Land)
+                    else if (map[column, row - 1] == TerrainType.Plains)
                         count += 1;
 
                 if (row < height - 1)
-                    if (map[column, row + 1] == TerrainType.Water || map[column, row + 1] == TerrainType.Bridge)
+                    if (map[column, row + 1] == TerrainType.Water)
                         count -= 1;
-                    else if (map[column, row + 1] == TerrainType.Land)
+                    else if (map[column, row + 1] == TerrainType.Plains)
                         count += 1;
 
                 if (count >= 0)

@@ -8,6 +8,7 @@ namespace Tanks2WP8.GameUI
         Still,
         Walk,
         Outline,
-        Unlock
+        Unlock,
+        Default = Still
     }
 }

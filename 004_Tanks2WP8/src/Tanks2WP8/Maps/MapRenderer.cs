@@ -181,9 +181,7 @@ namespace Tanks2WP8.Maps
                     tileType = mapData[column, row];
                     switch (tileType)
                     {
-                        case TerrainType.Bridge:
                         case TerrainType.Wall:
-                        case TerrainType.DestroyedWall:
                             // Only bridges and walls that continue a road in a single-tile line
                             // get road graphics; the rest keep their plain background.
                             readyForFinalPass[column, row] = ShouldTreatAsRoad(column, row, width, height, mapData);
@@ -197,7 +195,7 @@ namespace Tanks2WP8.Maps
                         case TerrainType.Water:
                             // do nothing
                             break;
-                        case TerrainType.Road:
+                        case TerrainType.Roads:
                             readyForFinalPass[column, row] = true;
                             break;
                         default:
@@ -235,7 +233,7 @@ namespace Tanks2WP8.Maps
                         case TerrainType.Mountains:
                             mapUi[column, row].TopSprite = spriteSheet.GetSprite(@"Mountains.Default");
                             break;
-                        case TerrainType.DestroyedWall:
+                        case TerrainType.Wall:
                             mapUi[column, row].TopSprite = spriteSheet.GetSprite(DetermineDestroyedWallSprite(column, row, width, height, mapData));
                             break;
                     }
@@ -316,19 +314,19 @@ namespace Tanks2WP8.Maps
         private static string DetermineDestroyedWallSprite(int column, int row, int width, int height, Map map)
         {
             int sprite = 0;
-            if (column < width - 1 && map[column + 1, row] == TerrainType.DestroyedWall)
+            if (column < width - 1 && map[column + 1, row] == TerrainType.Wall)
             {
                 sprite += 1;
             }
-            if (column > 0 && map[column - 1, row] == TerrainType.DestroyedWall)
+            if (column > 0 && map[column - 1, row] == TerrainType.Wall)
             {
                 sprite += 4;
             }
-            if (row > 0 && map[column, row - 1] == TerrainType.DestroyedWall)
+            if (row > 0 && map[column, row - 1] == TerrainType.Wall)
             {
                 sprite += 2;
             }
-            if (row < height - 1 && map[column, row + 1] == TerrainType.DestroyedWall)
+            if (row < height - 1 && map[column, row + 1] == TerrainType.Wall)
             {
                 sprite += 8;
             }
@@ -345,7 +343,7 @@ namespace Tanks2WP8.Maps
                 {
                     score++;
                 }
-                else if (column > 0 && map[column - 1, row] == TerrainType.Road)
+                else if (column > 0 && map[column - 1, row] == TerrainType.Roads)
                 {
                     score--;
                 }
@@ -353,7 +351,7 @@ namespace Tanks2WP8.Maps
                 {
                     score++;
                 }
-                else if (column < width - 1 && map[column + 1, row] == TerrainType.Road)
+                else if (column < width - 1 && map[column + 1, row] == TerrainType.Roads)
                 {
                     score--;
                 }
@@ -361,7 +359,7 @@ namespace Tanks2WP8.Maps
                 {
                     score--;
                 }
-                else if (row > 0 && map[column, row - 1] == TerrainType.Road)
+                else if (row > 0 && map[column, row - 1] == TerrainType.Roads)
                 {
                     score++;
                 }
@@ -369,7 +367,7 @@ namespace Tanks2WP8.Maps
                 {
                     score--;
                 }
-                else if (row < height - 1 && map[column, row + 1] == TerrainType.Road)
+                else if (row < height - 1 && map[column, row + 1] == TerrainType.Roads)
                 {
                     score++;
                 }
@@ -406,32 +404,32 @@ namespace Tanks2WP8.Maps
             }
             bool isThereRoadLeft = false;
             bool isThereRoadRight = false;
-            if (column > 0 && map[column - 1, row] == TerrainType.Road)
+            if (column > 0 && map[column - 1, row] == TerrainType.Roads)
             {
                 isThereRoadLeft = true;
                 neighbours++;
             }
-            if (column < width - 1 && map[column + 1, row] == TerrainType.Road)
+            if (column < width - 1 && map[column + 1, row] == TerrainType.Roads)
             {
                 isThereRoadRight = true;
                 neighbours++;
             }
-            if (row > 0 && map[column, row - 1] == TerrainType.Road)
+            if (row > 0 && map[column, row - 1] == TerrainType.Roads)
             {
                 // Road both above and to one side with the diagonal also road means this tile sits
                 // in a wider road block, not a one-tile crossing.
-                if ((isThereRoadLeft && map[column - 1, row - 1] == TerrainType.Road)
-                    || isThereRoadRight && map[column + 1, row - 1] == TerrainType.Road)
+                if ((isThereRoadLeft && map[column - 1, row - 1] == TerrainType.Roads)
+                    || isThereRoadRight && map[column + 1, row - 1] == TerrainType.Roads)
                 {
                     return false;
                 }
                 neighbours++;
             }
 
-            if (row < height - 1 && map[column, row + 1] == TerrainType.Road)
+            if (row < height - 1 && map[column, row + 1] == TerrainType.Roads)
             {
-                if ((isThereRoadLeft && map[column - 1, row + 1] == TerrainType.Road)
-               || (isThereRoadRight && map[column + 1, row + 1] == TerrainType.Road))
+                if ((isThereRoadLeft && map[column - 1, row + 1] == TerrainType.Roads)
+               || (isThereRoadRight && map[column + 1, row + 1] == TerrainType.Roads))
                 {
                     return false;
                 }
@@ -443,7 +441,7 @@ namespace Tanks2WP8.Maps
 
         private static bool IsPotentialRoad(TerrainType type)
         {
-            return type == TerrainType.Wall || type == TerrainType.Bridge || type == TerrainType.DestroyedWall;
+            return type == TerrainType.Wall;
         }
 
         private static void CreatePlainsTile(SpriteSheet spriteSheet, int i, int j, MapTileData tileData)

@@ -137,7 +137,7 @@ namespace Tanks2WP8.Menus
             creditsButtonEntryAnimation.Start();
 
             var random = new FastRandom();
-            bool storeAvailable = !EarnableManager.Instance.HasDurable(DurablePurchase.RemoveAds);
+            bool storeAvailable = !EarnableManager.Instance.HasDurable(DurablePurchase.AdRemoved);
             // A house ad is shown on about one launch in ten, and never once ad removal is owned.
             if (storeAvailable && random.NextDouble() < 0.1)
             {
@@ -152,7 +152,7 @@ namespace Tanks2WP8.Menus
                                                                 yMin + (yMax - yMin) / 2 - _houseAd.HeightInVixels / 2);
                 _houseAd.Clicked += (s, e) =>
                                     {
-                                        var popup = new StoreItemPopup(this, Purchasable.RemoveAds);
+                                        var popup = new StoreItemPopup(this, Purchasable.TurnOffAds);
                                         popup.WidthInVixels = ResolutionProvider.SizeInVixels.X;
                                         popup.HeightInVixels = ResolutionProvider.SizeInVixels.Y;
                                         // The popup takes the whole screen and removes itself from
@@ -218,7 +218,7 @@ namespace Tanks2WP8.Menus
         {
             base.OnScreenShown();
 
-            bool storeAvailable = !EarnableManager.Instance.HasDurable(DurablePurchase.RemoveAds);
+            bool storeAvailable = !EarnableManager.Instance.HasDurable(DurablePurchase.AdRemoved);
             // Created only if none exists, which keeps repeated show calls from stacking ad
             // controls.
             if (storeAvailable && _adControl == null && !_usingHouseAd)
@@ -235,7 +235,7 @@ namespace Tanks2WP8.Menus
         {
             base.Update(gameTime, otherScreenHasFocus, coveredByOtherScreen);
 
-            bool storeAvailable = !EarnableManager.Instance.HasDurable(DurablePurchase.RemoveAds);
+            bool storeAvailable = !EarnableManager.Instance.HasDurable(DurablePurchase.AdRemoved);
             // Ad removal can be bought while the menu is alive, for example from the house ad
             // popup. This tears down both ad kinds on the next frame.
             if (!storeAvailable)

@@ -89,11 +89,11 @@ namespace Tanks2WP8.Menus
 
             // Each call returns the next free Y, so the order of these calls sets the order of the
             // tiles from top to bottom.
-            height = this.CreateStoreItemControl(Purchasable.CoinsRefillTier1, height, lightYellow);
-            height = this.CreateStoreItemControl(Purchasable.CoinsRefillTier2, height, lightYellow);
-            height = this.CreateStoreItemControl(Purchasable.CoinsRefillTier3, height, lightYellow);
-            height = this.CreateStoreItemControl(Purchasable.CoinsRefillTier4, height, lightYellow);
-            height = this.CreateStoreItemControl(Purchasable.CoinsRefillTier5, height, lightYellow);
+            height = this.CreateStoreItemControl(Purchasable.GoldCoins, height, lightYellow);
+            height = this.CreateStoreItemControl(Purchasable.MysteryBox, height, lightYellow);
+            height = this.CreateStoreItemControl(Purchasable.GoldBar, height, lightYellow);
+            height = this.CreateStoreItemControl(Purchasable.GoldChest, height, lightYellow);
+            height = this.CreateStoreItemControl(Purchasable.GoldTreasure, height, lightYellow);
             // This trims part of the spacing after the last tile so the scroll range ends close to
             // its bottom edge.
             height -= 4.0f;

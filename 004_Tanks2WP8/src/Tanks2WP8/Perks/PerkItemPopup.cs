@@ -2,14 +2,12 @@ using Microsoft.Xna.Framework;
 using MelneLor.Controls;
 using MelneLor.Misc;
 using Tanks2WP8.Core.Sprites;
-using Tanks2WP8.Audio;
 using Tanks2WP8.Constants;
 using Tanks2WP8.GameUI;
 using Tanks2WP8.Menus;
 using System;
 using System.Collections.Generic;
 using Tanks2Engine.Units;
-using Tanks2WP8.Strings;
 using MelneLor.Sounds;
 
 namespace Tanks2WP8.Perks
@@ -47,13 +45,13 @@ namespace Tanks2WP8.Perks
 						// For Unit and Hero, Extras is expected to be a UnitUiInfoExtras. Any
 						// other object gives null here, and the lookup below then fails.
 						UnitUiInfoExtras extras = (info.Extras as UnitUiInfoExtras);
-						var moveTypeStrings = new Dictionary<UnitMoveType, string> { { UnitMoveType.Drive, "DRIVING" }, { UnitMoveType.Walk, "WALKING" }, { UnitMoveType.Fly, "FLYING" } };
+						var moveTypeStrings = new Dictionary<UnitMoveType, string> { { UnitMoveType.Driving, "DRIVING" }, { UnitMoveType.Walking, "WALKING" }, { UnitMoveType.Flying, "FLYING" } };
 						// The dictionary indexer throws KeyNotFoundException for a move type that
 						// isn't listed here. The same holds for the attack type lookup below.
 						var moveStyle = moveTypeStrings[extras.MoveType];
 						tags.Add(moveStyle);
 
-						var attackTypeStrings = new Dictionary<AttackType, string> { { AttackType.Heal, "HEAL" }, { AttackType.EMP, "MAGNET" }, { AttackType.Melee, "MELEE" }, { AttackType.Ranged, "RANGED" } };
+						var attackTypeStrings = new Dictionary<AttackType, string> { { AttackType.Heal, "HEAL" }, { AttackType.Magnet, "MAGNET" }, { AttackType.Melee, "MELEE" }, { AttackType.Ranged, "RANGED" } };
 						var attackStyle = attackTypeStrings[extras.AttackType];
 						tags.Add(attackStyle);
 
@@ -136,7 +134,7 @@ namespace Tanks2WP8.Perks
 				switch (extras.AttackType)
 				{
 					case AttackType.Heal: statString = "HEALS UNITS"; break;
-					case AttackType.EMP: statString = "MAGNETIZES UNITS"; break;
+					case AttackType.Magnet: statString = "MAGNETIZES UNITS"; break;
 					case AttackType.Melee:
 					case AttackType.Ranged:
 						{

@@ -58,7 +58,7 @@ namespace Tanks2WP8.Perks
                     MoveRange = UnitInfo.GetUnitInfo(unitType).MoveRange,
                     MoveType = UnitInfo.GetUnitInfo(unitType).MoveType,
                     StrongAgainst = UnitInfo.GetStrongestAgainst(unitType),
-                    TargetsAir = UnitInfo.CanAttack(unitType, UnitType.FlyingMech),
+                    TargetsAir = UnitInfo.CanAttack(unitType, UnitType.Medic),
                     TargetsGround = UnitInfo.CanAttack(unitType, UnitType.Scout),
                     WeakAgainst = UnitInfo.GetWeakestAgainst(unitType),
                     UnitType = unitType
@@ -68,9 +68,9 @@ namespace Tanks2WP8.Perks
             // Any unit type without a case keeps Description unset and stays typed as Unit.
             switch (unitType)
             {
-                // AllHeroes is a grouping entry rather than a playable unit, but it is still
+                // All is a grouping entry rather than a playable unit, but it is still
                 // marked Hero here.
-                case UnitType.AllHeroes:
+                case UnitType.All:
                     info.Type = PerkType.Hero;
                     info.Description = "All heroes.";
                     break;
@@ -80,35 +80,35 @@ namespace Tanks2WP8.Perks
                 case UnitType.Tank:
                     info.Description = "Basic assault vehicle.";
                     break;
-                case UnitType.Artillery:
+                case UnitType.ThunderArtillery:
                     info.Description = "Area of effect artillery.";
                     break;
-                case UnitType.SAM:
+                case UnitType.Javelin:
                     info.Description = "Powerful single-shot artillery.";
                     break;
-                case UnitType.AntiAir:
+                case UnitType.FlakCannon:
                     info.Description = "General-purpose anti-air.";
                     break;
-                case UnitType.StealthBomber:
+                case UnitType.Bomber:
                     info.Description = "Heavy area of effect bomber.";
                     break;
-                case UnitType.GroundMech:
+                case UnitType.Mech:
                     info.Type = PerkType.Hero;
                     info.Description = "Heavy assault mech.";
                     break;
-                case UnitType.FlyingMech:
+                case UnitType.Medic:
                     info.Type = PerkType.Hero;
                     info.Description = "Flying support ship.";
                     break;
-                case UnitType.FlyingInfantry:
+                case UnitType.DroneSwarm:
                     info.Type = PerkType.Hero;
                     info.Description = "Flying assault drones.";
                     break;
-                case UnitType.MobilityDenial:
+                case UnitType.MDV:
                     info.Type = PerkType.Hero;
                     info.Description = "Movement denial vehicle.";
                     break;
-                case UnitType.GroundInfantry:
+                case UnitType.Commando:
                     info.Type = PerkType.Hero;
                     info.Description = "Ultimate assault infantry. Can capture.";
                     break;
@@ -155,7 +155,7 @@ namespace Tanks2WP8.Perks
                 case ActivePerk.Magnet:
                     info.Description = "Blocks all enemy units from moving or attacking for one round.";
                     break;
-                case ActivePerk.WeaponsFree:
+                case ActivePerk.DoubleDamage:
                     info.Description = "All your units do 2x their normal damage for one round.";
                     break;
                 case ActivePerk.DeepStrike:
@@ -193,7 +193,7 @@ namespace Tanks2WP8.Perks
                 case PassivePerk.Berserk:
                     info.Description = "Adds +1 damage to your melee attacks.";
                     break;
-                case PassivePerk.SteelShield:
+                case PassivePerk.Shield:
                     info.Description = "Adds +1 defense against melee attacks.";
                     break;
                 case PassivePerk.DoubleDown:
@@ -205,7 +205,7 @@ namespace Tanks2WP8.Perks
                 case PassivePerk.Banker:
                     info.Description = "You earn 20% interest on your unspent money at the end of each turn.";
                     break;
-                case PassivePerk.SuperCritical:
+                case PassivePerk.Critical:
                     info.Description = "Your units do 4x damage on a critical hit (instead of 2x)";
                     break;
                 case PassivePerk.SpeedBoost:
@@ -226,31 +226,31 @@ namespace Tanks2WP8.Perks
 
             list.Add(GetPerkUiInfo(UnitType.Scout));
             list.Add(GetPerkUiInfo(UnitType.Tank));
-            list.Add(GetPerkUiInfo(UnitType.Artillery));
-            list.Add(GetPerkUiInfo(UnitType.SAM));
-            list.Add(GetPerkUiInfo(UnitType.AntiAir));
-            list.Add(GetPerkUiInfo(UnitType.StealthBomber));
-            list.Add(GetPerkUiInfo(UnitType.GroundMech));
-            list.Add(GetPerkUiInfo(UnitType.FlyingInfantry));
-            list.Add(GetPerkUiInfo(UnitType.FlyingMech));
-            list.Add(GetPerkUiInfo(UnitType.GroundInfantry));
-            list.Add(GetPerkUiInfo(UnitType.MobilityDenial));
+            list.Add(GetPerkUiInfo(UnitType.ThunderArtillery));
+            list.Add(GetPerkUiInfo(UnitType.Javelin));
+            list.Add(GetPerkUiInfo(UnitType.FlakCannon));
+            list.Add(GetPerkUiInfo(UnitType.Bomber));
+            list.Add(GetPerkUiInfo(UnitType.Mech));
+            list.Add(GetPerkUiInfo(UnitType.DroneSwarm));
+            list.Add(GetPerkUiInfo(UnitType.Medic));
+            list.Add(GetPerkUiInfo(UnitType.Commando));
+            list.Add(GetPerkUiInfo(UnitType.MDV));
 
             // Active perks
             list.Add(GetPerkUiInfo(ActivePerk.Heal));
             list.Add(GetPerkUiInfo(ActivePerk.Magnet));
             list.Add(GetPerkUiInfo(ActivePerk.Hover));
             list.Add(GetPerkUiInfo(ActivePerk.Charge));
-            list.Add(GetPerkUiInfo(ActivePerk.WeaponsFree));
+            list.Add(GetPerkUiInfo(ActivePerk.DoubleDamage));
             list.Add(GetPerkUiInfo(ActivePerk.DeepStrike));
             list.Add(GetPerkUiInfo(ActivePerk.AirStrike));
 
             // Passive perks
             list.Add(GetPerkUiInfo(PassivePerk.Berserk));
-            list.Add(GetPerkUiInfo(PassivePerk.SteelShield));
+            list.Add(GetPerkUiInfo(PassivePerk.Shield));
             list.Add(GetPerkUiInfo(PassivePerk.DoubleDown));
             list.Add(GetPerkUiInfo(PassivePerk.PowerBoost));
-            list.Add(GetPerkUiInfo(PassivePerk.SuperCritical));
+            list.Add(GetPerkUiInfo(PassivePerk.Critical));
             list.Add(GetPerkUiInfo(PassivePerk.Banker));
             list.Add(GetPerkUiInfo(PassivePerk.SpeedBoost));
 
@@ -278,7 +278,7 @@ namespace Tanks2WP8.Perks
                     return "Hover";
                 case ActivePerk.Magnet:
                     return "Magnet";
-                case ActivePerk.WeaponsFree:
+                case ActivePerk.DoubleDamage:
                     return "Weapons Free";
                 default:
                     return null;
@@ -304,9 +304,9 @@ namespace Tanks2WP8.Perks
                     return "Power Boost";
                 case PassivePerk.SpeedBoost:
                     return "Speed Boost";
-                case PassivePerk.SteelShield:
+                case PassivePerk.Shield:
                     return "Steel Shield";
-                case PassivePerk.SuperCritical:
+                case PassivePerk.Critical:
                     return "Super Critical";
                 default:
                     return null;
@@ -335,7 +335,7 @@ namespace Tanks2WP8.Perks
                     return sheet.GetSprite("Heal" + suffix);
                 case ActivePerk.Magnet:
                     return sheet.GetSprite("Magnet" + suffix);
-                case ActivePerk.WeaponsFree:
+                case ActivePerk.DoubleDamage:
                     return sheet.GetSprite("WeaponsFree" + suffix);
                 case ActivePerk.DeepStrike:
                     return sheet.GetSprite("DeepStrike" + suffix);
@@ -365,7 +365,7 @@ namespace Tanks2WP8.Perks
                     return sheet.GetSprite("AllPassive" + suffix);
                 case PassivePerk.Berserk:
                     return sheet.GetSprite("Berserk" + suffix);
-                case PassivePerk.SteelShield:
+                case PassivePerk.Shield:
                     return sheet.GetSprite("SteelShield" + suffix);
                 case PassivePerk.DoubleDown:
                     return sheet.GetSprite("DoubleDown" + suffix);
@@ -373,7 +373,7 @@ namespace Tanks2WP8.Perks
                     return sheet.GetSprite("PowerBoost" + suffix);
                 case PassivePerk.Banker:
                     return sheet.GetSprite("Banker" + suffix);
-                case PassivePerk.SuperCritical:
+                case PassivePerk.Critical:
                     return sheet.GetSprite("SuperCritical" + suffix);
                 case PassivePerk.SpeedBoost:
                     return sheet.GetSprite("SpeedBoost" + suffix);

@@ -3,14 +3,12 @@ using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input.Touch;
 using MelneLor.Controls;
-using Tanks2Engine.Ai;
 using Tanks2Engine.Game;
 using Tanks2Engine.Maps;
 using Tanks2Engine.Players;
 using Tanks2Engine.Units;
 using Tanks2WP8.GameUI;
 using Tanks2WP8.Maps;
-using Tanks2WP8.Themes;
 
 namespace Tanks2WP8.Tutorial
 {
@@ -35,8 +33,8 @@ namespace Tanks2WP8.Tutorial
             var gameData = GameGenerator.GenerateGame("Tutorial");
             // Fixed loadout that the tutorial text depends on (Heal perk, Rambo hero, 75 money).
             gameData.PlayerStats[(int)PlayerType.Local].ActivePerk = Tanks2Engine.Perks.ActivePerk.Heal;
-            gameData.PlayerStats[(int)PlayerType.Local].PassivePerk = Tanks2Engine.Perks.PassivePerk.BoostAttack;
-            gameData.PlayerStats[(int)PlayerType.Local].HeroUnit = UnitType.Rambo;
+            gameData.PlayerStats[(int)PlayerType.Local].PassivePerk = Tanks2Engine.Perks.PassivePerk.Berserk;
+            gameData.PlayerStats[(int)PlayerType.Local].HeroUnit = UnitType.Commando;
             gameData.PlayerStats[(int)PlayerType.Local].Money = 75;
 
             TurnBuilder = new TurnBuilder(gameData);

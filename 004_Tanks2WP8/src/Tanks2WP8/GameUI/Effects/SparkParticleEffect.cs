@@ -14,7 +14,7 @@ namespace Tanks2WP8.GameUI.Effects
     /// </summary>
     public class FireballParticleEffect : ParticleEffectAnimation
     {
-        public FireballParticleEffect(Control parentControl, bool isOnTop, bool highIntensity) : base(parentControl, isOnTop, parentControl.Parent) 
+        public FireballParticleEffect(Control parentControl, bool isOnTop, bool highIntensity = false) : base(parentControl, isOnTop, parentControl.Parent) 
         {
             _highIntensity = highIntensity;
         }
@@ -57,7 +57,7 @@ namespace Tanks2WP8.GameUI.Effects
 
     public class SparkParticleEffect : ParticleEffectAnimation
     {
-        public SparkParticleEffect(Control parentControl, bool isOnTop, bool highIntensity) : base (parentControl, isOnTop, parentControl.Parent) 
+        public SparkParticleEffect(Control parentControl, bool isOnTop = true, bool highIntensity = false) : base (parentControl, isOnTop, parentControl.Parent) 
         {
             _highIntensity = highIntensity;
         }

@@ -9,7 +9,6 @@ using Supernova.Particles2D.Modifiers;
 using Tanks2Engine.Actions;
 using Tanks2Engine.Game;
 using Tanks2Engine.Perks;
-using Tanks2Engine.Resources;
 using Tanks2Engine.Units;
 using Tanks2WP8.Core.Misc;
 
@@ -74,7 +73,7 @@ namespace Tanks2WP8.GameUI.Simulations
                     List<IAnimation> columnItemAnimations = new List<IAnimation>();
 
 
-                    var beamAnimation = CombatAnimation.CreateProjectileHitAnimation(defender, UnitType.AirStrike);
+                    var beamAnimation = CombatAnimation.CreateProjectileHitAnimation(defender, UnitType.Bomber);
 
                     // The damage pop-up waits for the hit animation to finish and is skipped when
                     // the damage is zero.
@@ -132,7 +131,7 @@ namespace Tanks2WP8.GameUI.Simulations
                 foreach (var p in unitlessAttackPositions)
                 {
                     animationColumns[p.X].Add(CombatAnimation.CreateProjectileHitAnimation(
-                        emptyContainer, UnitType.AirStrike, AnimationHelpers.RelativeControlPositionFromMapTarget(emptyContainer, _action.Target, p,_map)));
+                        emptyContainer, UnitType.Bomber, AnimationHelpers.RelativeControlPositionFromMapTarget(emptyContainer, _action.Target, p,_map)));
                 }
 
 

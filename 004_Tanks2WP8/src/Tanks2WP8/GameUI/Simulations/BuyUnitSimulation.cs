@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using MelneLor.Animations;
 using MelneLor.Sounds;
-using Tanks2Engine.Resources;
 using Tanks2WP8.Core.Misc;
 
 namespace Tanks2WP8.GameUI.Simulations

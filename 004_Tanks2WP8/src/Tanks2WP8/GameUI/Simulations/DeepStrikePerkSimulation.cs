@@ -82,7 +82,7 @@ namespace Tanks2WP8.GameUI.Simulations
             new Tanks2WP8.GameUI.Effects.SparkParticleEffect(missile, true, true) { Duration = System.TimeSpan.FromSeconds(1.3f) }.Start();
 
             // Enemy
-            var enemy = new SpriteControl(_screen, _map, UnitUI.GetUI(UnitType.Infantry, UnitUIMode.Still, !_isEnemy).Sprite);
+            var enemy = new SpriteControl(_screen, _map, UnitUI.GetUI(UnitType.Scout, UnitUIMode.Still, !_isEnemy).Sprite);
             // The enemy sits on the same cell as the missile's start but without the 30-vixel
             // offset, shifted by half its height minus 12.
             enemy.RelativePositionInVixels = new Vector2(offsetX / 2, 0) + 108 * new Vector2(_action.Position.X, (_action.Position.Y + 1)) + new Vector2(0, -12 + enemy.HeightInVixels / 2);

@@ -71,12 +71,12 @@ namespace Tanks2WP8.GameUI.Simulations
                 case UnitType.Commando:
                     name = "CommandoMove";
                     break;
-                case UnitType.Drone:
+                case UnitType.DroneSwarm:
                     name = "DroneMove";
                     break;
-                case UnitType.APC:
-                case UnitType.Artillery:
-                case UnitType.Rocket:
+                case UnitType.MDV:
+                case UnitType.ThunderArtillery:
+                case UnitType.Javelin:
                 case UnitType.Scout:
                 case UnitType.Tank:
                     name = "VehicleMove";
@@ -87,9 +87,9 @@ namespace Tanks2WP8.GameUI.Simulations
                 case UnitType.Medic:
                     name = "MedicMove";
                     break;
-                // Marines share the sound named for scouts. Scouts themselves use the vehicle
+                // Flak cannons share the sound named for scouts. Scouts themselves use the vehicle
                 // sound.
-                case UnitType.Marine:
+                case UnitType.FlakCannon:
                     name = "ScoutMove";
                     break;
             }
@@ -249,7 +249,7 @@ namespace Tanks2WP8.GameUI.Simulations
 
             // Play some flavor effect if the unit was moved onto a capture point
             CaptureResult captureResult = _action.GetCapturedType(_turnBuilder);
-            // Barracks and Power captures play the same sound and orb. The orb is shown only when
+            // Barracks and City captures play the same sound and orb. The orb is shown only when
             // the current player is the one at this device.
             if (captureResult != null)
             {
@@ -266,7 +266,7 @@ namespace Tanks2WP8.GameUI.Simulations
                             }
                             break;
                         }
-                    case TerrainType.Power:
+                    case TerrainType.City:
                         {
                             SoundManager.Instance.PlayEffect("CaptureBarracks");
 

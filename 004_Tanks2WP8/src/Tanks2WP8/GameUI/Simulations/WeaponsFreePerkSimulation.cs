@@ -36,7 +36,7 @@ namespace Tanks2WP8.GameUI.Simulations
         protected override System.Collections.Generic.IEnumerable<IAnimation> Animations()
         {
             // icon animation
-            PerkAnimations.CreatePerkIconAnimation(_screen, ActivePerk.WeaponsFree).Start();
+            PerkAnimations.CreatePerkIconAnimation(_screen, ActivePerk.DoubleDamage).Start();
 
             // text animation
             PerkAnimations.CreatePerkTitleAnimation(_screen, "Weapons Free", _isEnemy).Start();

@@ -76,7 +76,7 @@ namespace Tanks2WP8.Menus.Store
             // store's price string. Any other currency shows no price.
             switch (info.Currency)
             {
-                case PurchasableCurrency.None:
+                case PurchasableCurrency.Coins:
                     {
                         SpriteControl coinIcon = new SpriteControl(
                             parentScreen,
@@ -97,7 +97,7 @@ namespace Tanks2WP8.Menus.Store
                         };
                     }
                     break;
-                case PurchasableCurrency.Dollars:
+                case PurchasableCurrency.Cents:
                     {
                         string price = null;
                         IInAppPurchase inAppPurchase = PlatformDependencies.InAppPurchase;

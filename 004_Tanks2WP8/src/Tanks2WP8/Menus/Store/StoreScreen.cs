@@ -113,9 +113,9 @@ namespace Tanks2WP8.Menus.Store
 
             this._durables = new List<Purchasable>
                 {
-                    Purchasable.BasicPackage,
-                    Purchasable.UnlimitedPackage,
-                    Purchasable.LifetimeMembershipPackage,
+                    Purchasable.TurnOffAds,
+                    Purchasable.CamoUnits,
+                    Purchasable.EarnXpFaster,
                 };
             // Packages already owned are filtered out before the first layout.
             this.RemovePurchasedItems(this._durables);
@@ -148,11 +148,11 @@ namespace Tanks2WP8.Menus.Store
             }
 
             // create all of the coin refill controls
-            height = this.CreateStoreItemControl(Purchasable.CoinsRefillTier1, height, lightYellow);
-            height = this.CreateStoreItemControl(Purchasable.CoinsRefillTier2, height, lightYellow);
-            height = this.CreateStoreItemControl(Purchasable.CoinsRefillTier3, height, lightYellow);
-            height = this.CreateStoreItemControl(Purchasable.CoinsRefillTier4, height, lightYellow);
-            height = this.CreateStoreItemControl(Purchasable.CoinsRefillTier5, height, lightYellow);
+            height = this.CreateStoreItemControl(Purchasable.GoldCoins, height, lightYellow);
+            height = this.CreateStoreItemControl(Purchasable.MysteryBox, height, lightYellow);
+            height = this.CreateStoreItemControl(Purchasable.GoldBar, height, lightYellow);
+            height = this.CreateStoreItemControl(Purchasable.GoldChest, height, lightYellow);
+            height = this.CreateStoreItemControl(Purchasable.GoldTreasure, height, lightYellow);
             // This removes the trailing 14-vixel gap added after the last item.
             height -= 14.0f;
 
@@ -222,7 +222,7 @@ namespace Tanks2WP8.Menus.Store
             };
 
             var info = PurchasableInfo.GetInfo(purchasable);
-            if (info.Currency == PurchasableCurrency.None)
+            if (info.Currency == PurchasableCurrency.Coins)
             {
                 // Coin-priced items open a confirmation popup that fills the whole screen.
                 storeItemControl.Clicked += (s, e) =>
