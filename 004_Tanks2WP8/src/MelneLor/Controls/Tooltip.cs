@@ -7,7 +7,7 @@ using Tanks2WP8.Core.Misc;
 namespace MelneLor.Controls
 {
     /// <summary>
-    /// A small text bubble centred above its owner. It is a child of the owner, so it goes when
+    /// A small text bubble centred above its owner (below it at the top of the screen). It is a child of the owner, so it goes when
     /// the owner is removed; Control.Tooltip replaces or removes it.
     /// </summary>
     public class Tooltip : Control
@@ -23,7 +23,10 @@ namespace MelneLor.Controls
             Vector2 textSize = ResolutionProvider.PixelToVixel(_font.MeasureString(text));
             WidthInVixels = textSize.X + 2 * PaddingInVixels;
             HeightInVixels = textSize.Y + 2 * PaddingInVixels;
-            RelativePositionInVixels = new Vector2((owner.WidthInVixels - WidthInVixels) / 2, -HeightInVixels - PaddingInVixels);
+            // One that would leave the top of the screen (on a top bar) goes below its owner.
+            float above = -HeightInVixels - PaddingInVixels;
+            RelativePositionInVixels = new Vector2((owner.WidthInVixels - WidthInVixels) / 2,
+                ResolutionProvider.PixelToVixel(owner.AbsolutePositionInPixels.Y) + above < 0 ? owner.HeightInVixels + PaddingInVixels : above);
         }
 
         public string Text { get; private set; }

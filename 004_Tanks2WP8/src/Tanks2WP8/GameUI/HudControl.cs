@@ -55,6 +55,8 @@ namespace Tanks2WP8.GameUI
         private SpriteControl _passivePerk;
         private TurnBuilder _turnBuilder;
         private int _unreadMessageCount;
+        private int _shownMoney;
+        private int _shownPower;
 
         public HudControl(ControlBasedScreen screen, string opponentName, bool isOnlineGame, bool isAiOpponent, int playerIndex, Guid gameId, List<NetworkTypes.GameMessage> messages)
             : base(screen, null)
@@ -104,22 +106,24 @@ namespace Tanks2WP8.GameUI
             _money = new TextBlock(screen, _scoreboardButton, " ", FontSize.Medium, UIConstants.TextColor);
             _money.RelativePositionInVixels = new Vector2(302 + _moneyIcon.WidthInVixels, 35 + _moneyIcon.HeightInVixels / 2 - _money.HeightInVixels / 2);
 
-            // Bottom bar; buttons sit 39 vixels down, as on the selection overlays.
+            // Bottom bar, with the action pane centred on it. The pane's height puts the centre
+            // the power orbs fly to (12 below the middle) on the perk button, which sits 34 down;
+            // the pane may rise above the bar, and the container takes in both so taps reach it.
+            var paneHeight = ResolutionProvider.PixelToVixel(sheet.GetSprite("HUD_BottomDashboard_Button").HeightInPixels) + 44;
             _bottomContainer = new Control(screen, this) { WidthInVixels = size.X };
-            var bottomBar = new ThreeGrid(screen, _bottomContainer, sheet, "Attack_Bottom", false)
-            {
-                WidthInVixels = size.X + 200,
-                RelativePositionInVixels = new Vector2(-100, 0)
-            };
-            _bottomContainer.HeightInVixels = bottomBar.HeightInVixels;
-            _bottomContainer.RelativePositionInVixels = new Vector2(0, size.Y - bottomBar.HeightInVixels);
+            var bottomBar = new ThreeGrid(screen, _bottomContainer, sheet, "Attack_Bottom", false) { WidthInVixels = size.X + 200 };
+            _bottomContainer.HeightInVixels = Math.Max(bottomBar.HeightInVixels, paneHeight);
+            _bottomContainer.RelativePositionInVixels = new Vector2(0, size.Y - _bottomContainer.HeightInVixels);
+            // Buttons sit 39 vixels down the bar, as on the selection overlays.
+            var barTop = _bottomContainer.HeightInVixels - bottomBar.HeightInVixels;
+            bottomBar.RelativePositionInVixels = new Vector2(-100, barTop);
 
             _messagingButton = new StyledButton(screen, _bottomContainer, "CHAT", false) { IsEnabled = false };
-            _messagingButton.RelativePositionInVixels = new Vector2(Margin, 39);
+            _messagingButton.RelativePositionInVixels = new Vector2(Margin, barTop + 39);
             _messagingButton.Clicked += (s, e) => Raise(ShowMessaging);
 
             _playButton = new StyledButton(screen, _bottomContainer, "SUBMIT TURN", true) { IsEnabled = false };
-            _playButton.RelativePositionInVixels = new Vector2(size.X - Margin - _playButton.WidthInVixels, 39);
+            _playButton.RelativePositionInVixels = new Vector2(size.X - Margin - _playButton.WidthInVixels, barTop + 39);
             _playButton.Clicked += (s, e) =>
             {
                 if (!TutorialDisableSubmitTurn)
@@ -128,12 +132,8 @@ namespace Tanks2WP8.GameUI
                 }
             };
 
-            // The action pane is centred on the bottom bar and may rise above it. Its height puts
-            // the centre the power orbs fly to (12 below the middle) on the perk button, which
-            // sits 34 down.
-            var perkButtonHeight = ResolutionProvider.PixelToVixel(sheet.GetSprite("HUD_BottomDashboard_Button").HeightInPixels);
-            ActionPane = new Control(screen, _bottomContainer) { WidthInVixels = 600, HeightInVixels = perkButtonHeight + 44 };
-            ActionPane.RelativePositionInVixels = new Vector2((size.X - ActionPane.WidthInVixels) / 2, bottomBar.HeightInVixels - ActionPane.HeightInVixels);
+            ActionPane = new Control(screen, _bottomContainer) { WidthInVixels = 600, HeightInVixels = paneHeight };
+            ActionPane.RelativePositionInVixels = new Vector2((size.X - ActionPane.WidthInVixels) / 2, _bottomContainer.HeightInVixels - paneHeight);
 
             UpdateUnreadMessageCount(false);
         }
@@ -192,15 +192,38 @@ namespace Tanks2WP8.GameUI
         #region Counters
         public void UpdateMoney()
         {
-            _money.Text = _turnBuilder.Game.PlayerStats[_playerIndex].Money.ToUIString();
+            _shownMoney = _turnBuilder.Game.PlayerStats[_playerIndex].Money;
+            _money.Text = _shownMoney.ToUIString();
         }
 
         public void UpdatePower()
         {
+            _shownPower = _turnBuilder.Game.PlayerStats[_playerIndex].Power;
             if (_activePerk != null)
             {
-                _activePerk.UpdatePower(_turnBuilder.Game.PlayerStats[_playerIndex].Power);
+                _activePerk.UpdatePower(_shownPower);
             }
+        }
+
+        /// <summary>
+        /// Spending (a purchase, a perk) shows at once. Earnings show when their coin or orb
+        /// animation reaches the counter, which then calls UpdateMoney or UpdatePower.
+        /// </summary>
+        public override void Update(GameTime gameTime)
+        {
+            if (_turnBuilder != null)
+            {
+                if (_turnBuilder.Game.PlayerStats[_playerIndex].Money < _shownMoney)
+                {
+                    UpdateMoney();
+                }
+                if (_turnBuilder.Game.PlayerStats[_playerIndex].Power < _shownPower)
+                {
+                    UpdatePower();
+                }
+            }
+
+            base.Update(gameTime);
         }
 
         public void UpdateCityPoints()
@@ -238,7 +261,7 @@ namespace Tanks2WP8.GameUI
         public void AnimateToMode(bool waiting)
         {
             _playButton.Text = waiting ? "WAITING" : "SUBMIT TURN";
-            _playButton.RelativePositionInVixels = new Vector2(ResolutionProvider.SizeInVixels.X - Margin - _playButton.WidthInVixels, 39);
+            _playButton.RelativePositionInVixels = new Vector2(ResolutionProvider.SizeInVixels.X - Margin - _playButton.WidthInVixels, _playButton.RelativePositionInVixels.Y);
             new ControlPositionAnimation(_playButton, TimeSpan.FromSeconds(0.3), new Vector2(0, _bottomContainer.HeightInVixels), Vector2.Zero).Start();
             if (_activePerk != null)
             {
@@ -250,7 +273,7 @@ namespace Tanks2WP8.GameUI
         {
             return new AnimationGroup(
                 new ControlPositionAnimation(_topContainer, TimeSpan.FromSeconds(0.2), _topContainer.ScrollOffsetInVixels, new Vector2(0, -_topContainer.HeightInVixels)),
-                new ControlPositionAnimation(_bottomContainer, TimeSpan.FromSeconds(0.2), _bottomContainer.ScrollOffsetInVixels, new Vector2(0, BottomHiddenOffset)));
+                new ControlPositionAnimation(_bottomContainer, TimeSpan.FromSeconds(0.2), _bottomContainer.ScrollOffsetInVixels, new Vector2(0, _bottomContainer.HeightInVixels)));
         }
 
         public IAnimation GetShowAnimation()
@@ -258,11 +281,6 @@ namespace Tanks2WP8.GameUI
             return new AnimationGroup(
                 new ControlPositionAnimation(_topContainer, TimeSpan.FromSeconds(0.2), _topContainer.ScrollOffsetInVixels, Vector2.Zero),
                 new ControlPositionAnimation(_bottomContainer, TimeSpan.FromSeconds(0.2), _bottomContainer.ScrollOffsetInVixels, Vector2.Zero) { Delay = TimeSpan.FromSeconds(0.1) });
-        }
-
-        private float BottomHiddenOffset
-        {
-            get { return Math.Max(_bottomContainer.HeightInVixels, ActionPane.HeightInVixels); }
         }
         #endregion
 
