@@ -40,6 +40,8 @@ namespace ContentGen
             WriteTexture(Path.Combine(output, "blank.xnb"), new Image(1, 1, 0xFFFFFFFF));
             WriteSoundTable(Path.Combine(output, "Sounds", "Sounds.xnb"), Lines(Path.Combine(lists, "Sounds.txt")));
             WriteSilence(Path.Combine(output, "Sounds", SilenceName + ".xnb"));
+            // The theme music the sound provider loops in the menus is silent too.
+            WriteSilence(Path.Combine(output, "Sounds", "Theme.xnb"));
             return 0;
         }
 

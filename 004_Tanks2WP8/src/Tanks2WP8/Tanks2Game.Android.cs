@@ -38,7 +38,6 @@ using Tanks2WP8.Tutorial;
 
 using Tanks2Engine.Units;
 using Tanks2Engine.Maps;
-using Tanks2Engine.Maps.MapSources;
 
 namespace Tanks2WP8
 {
@@ -273,7 +272,7 @@ namespace Tanks2WP8
             var unitSpriteSheets = new Dictionary<Skin, SpriteSheet[]>
                                    {
                                        {Skin.Default, new[] {defaultBlue, defaultRed}},
-                                       {Skin.Camo, new[] {camoBlue, camoRed}}
+                                       {Skin.Camouflage, new[] {camoBlue, camoRed}}
                                    };
 
             UnitUI.Initialize(unitSpriteSheets);

@@ -35,7 +35,8 @@ namespace MelneLor.Controls
             set
             {
                 _text = FontManager.NormalizeString(value);
-                _textSizeInPixels = _font.MeasureString(_text);
+                // Null (no text) measures and draws as empty but reads back as null.
+                _textSizeInPixels = _font.MeasureString(_text ?? string.Empty);
                 WidthInVixels = ResolutionProvider.PixelToVixel(_textSizeInPixels.X);
                 HeightInVixels = ResolutionProvider.PixelToVixel(_textSizeInPixels.Y);
             }
@@ -56,7 +57,7 @@ namespace MelneLor.Controls
             }
 
             Vector2 origin = _textSizeInPixels / 2;
-            GameScreen.ScreenManager.SpriteBatch.DrawString(_font, _text, Utilities.Floor(topLeft) + origin,
+            GameScreen.ScreenManager.SpriteBatch.DrawString(_font, _text ?? string.Empty, Utilities.Floor(topLeft) + origin,
                 Color * Opacity, Angle, origin, Scale, SpriteEffects.None, 0);
 
             base.Draw(gameTime);

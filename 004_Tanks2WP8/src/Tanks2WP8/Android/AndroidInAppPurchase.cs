@@ -157,11 +157,11 @@ namespace Tanks2WP8.Android
         {
             switch(purchasable)
             {
-                case Purchasable.Coins: return "coins";
+                case Purchasable.GoldCoins: return "coins";
                 case Purchasable.MysteryBox: return "mboxa";
-                case Purchasable.Premium: return "gobar";
-                case Purchasable.Chest: return "chest";
-                case Purchasable.TreasureChest: return "treasure";
+                case Purchasable.GoldBar: return "gobar";
+                case Purchasable.GoldChest: return "chest";
+                case Purchasable.GoldTreasure: return "treasure";
                 default: return null;
             }
         }
@@ -170,14 +170,14 @@ namespace Tanks2WP8.Android
         {
             switch (productId)
             {
-                case "coins" : return Purchasable.Coins;
+                case "coins" : return Purchasable.GoldCoins;
                 case "mboxa" : return Purchasable.MysteryBox;
-                case "gobar" : return Purchasable.Premium;
-                case "chest" : return Purchasable.Chest;
-                case "treasure" : return Purchasable.TreasureChest;
+                case "gobar" : return Purchasable.GoldBar;
+                case "chest" : return Purchasable.GoldChest;
+                case "treasure" : return Purchasable.GoldTreasure;
             }
 
-            return Purchasable.Coins;
+            return Purchasable.GoldCoins;
         }
     }
 }
