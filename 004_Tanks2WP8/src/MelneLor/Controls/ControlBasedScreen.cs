@@ -69,7 +69,12 @@ namespace MelneLor.Controls
 					    // never handled here.
 					    if (key == Keys.Escape)
 					    {
-					        HandleBack(false);
+					        // Back not taken by any screen (the root menu) ends the game, as the
+					        // Android back key does.
+					        if (!HandleBack(false))
+					        {
+					            ScreenManager.Game.Exit();
+					        }
 					        return;
 					    }
 						control.HandleKeyDown(key, gameTime);

@@ -36,7 +36,7 @@ namespace Tanks2WP8.Menus
 		{
 			Logger.Instance.LogEvent("GoToBarracks");
 
-			EnabledGestures = GestureType.Tap | GestureType.DoubleTap | GestureType.Hold | GestureType.HorizontalDrag;
+			EnabledGestures = GestureType.Tap | GestureType.DoubleTap | GestureType.Hold | GestureType.HorizontalDrag | GestureType.FreeDrag;
 
 			_level = LevelInfo.GetLevelBasedOnXp(EarnableManager.Instance.Xp);
 			// XP is capped at the max-level threshold. At max level, earned and required both come

@@ -1,6 +1,8 @@
+using System.Linq;
 using MelneLor.Controls;
 using MelneLor.Misc;
 using Tanks2WP8.Constants;
+using Tanks2WP8.GameUI;
 
 namespace Tanks2WP8.Menus
 {
@@ -25,10 +27,18 @@ namespace Tanks2WP8.Menus
         public Control RootControl { get; private set; }
 
 	    /// <summary>
-	    /// Back presses are passed to the background screen, which decides what to do.
+	    /// Back first closes the top open popover, as on the match screen; other back presses are
+	    /// passed to the background screen, which decides what to do.
 	    /// </summary>
 	    public override bool HandleBack(bool force = false)
 		{
+		    var popover = Controls.OfType<PopoverControl>().LastOrDefault();
+		    if (popover != null && !force)
+		    {
+		        popover.Close();
+		        return true;
+		    }
+
 		    return BackgroundScreen.HandleBack(force, true);
 		}
 
