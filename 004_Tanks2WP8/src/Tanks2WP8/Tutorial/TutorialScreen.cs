@@ -100,6 +100,15 @@ namespace Tanks2WP8.Tutorial
             }
         }
 
+        /// <summary>
+        /// Cleared first, as PlayGameScreen is: the map's faded border tiles do not cover the last frame.
+        /// </summary>
+        public override void Draw(GameTime gameTime)
+        {
+            ScreenManager.GraphicsDevice.Clear(Color.Black);
+            base.Draw(gameTime);
+        }
+
         #region IScriptContext Members
 
         /// <summary>
