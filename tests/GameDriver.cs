@@ -118,9 +118,17 @@ namespace Tanks2Tests
         /// </summary>
         public Control FindText(string text)
         {
-            var found = Controls().FirstOrDefault(c => c.IsVisible && text == (c is TextBlock t ? t.Text : c is SpriteControl s ? s.Text : c is ThreeGrid g ? g.Text : null));
+            var found = TryFindText(text);
             Assert.True(found != null, "Nothing shows " + text + " on " + TopScreen);
             return found;
+        }
+
+        /// <summary>
+        /// The same, or null while nothing shows it (a control between its animations).
+        /// </summary>
+        public Control TryFindText(string text)
+        {
+            return Controls().FirstOrDefault(c => c.IsVisible && text == (c is TextBlock t ? t.Text : c is SpriteControl s ? s.Text : c is ThreeGrid g ? g.Text : null));
         }
 
         /// <summary>

@@ -66,7 +66,11 @@ namespace Tanks2Tests
                     string text = dialog.Text;
                     driver.RunUntil(() =>
                     {
-                        driver.Click(driver.FindText(button));
+                        var shown = driver.TryFindText(button);
+                        if (shown != null)
+                        {
+                            driver.Click(shown);
+                        }
                         return dialog.Text != text;
                     });
                     driver.RunUntil(() => dialog.Text.StartsWith(next));
