@@ -47,6 +47,16 @@ namespace Tanks2Server
         /// </summary>
         public string Address { get; private set; }
 
+        /// <summary>
+        /// The push token last registered for the user of this e-mail (null if none), the one the
+        /// server would push to.
+        /// </summary>
+        public string NotificationToken(string email)
+        {
+            User user;
+            return _usersByEmail.TryGetValue(email, out user) ? user.NotificationToken : null;
+        }
+
         public void Start()
         {
             _listener.Start();

@@ -133,13 +133,14 @@ namespace Tanks2WP8.Earnables
 			PlatformDependencies.Settings.SaveChanges();
 			
 			// Informs the server about the transaction, so the server's xp, coins, and durables are now in sync with the user's
+			// The transaction is stored before the sync below reads the store, or that sync may miss it.
 			Task.Run(() => { return PlatformDependencies.EarnableStore.SaveTransaction(new EarnableTransaction() { 
 				Id = transactionId,
 				Description = description,
 				Xp = xpEarned,
 				Coins = coinsEarned,
 				Purchases = purchases == null ? new List<int>() : purchases.Select(d => (int)d).ToList()
-			});});
+			});}).Wait();
 
 			// Refresh our values
 			Refresh();

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Tanks2Engine.Actions;
 using Tanks2Engine.Game;
+using Tanks2Engine.Maps;
 using Tanks2Engine.Perks;
 using Tanks2Engine.Utilities;
 using Tanks2Engine.Units;
@@ -58,7 +59,7 @@ namespace Tanks2WP8.Menus
             y += opponentRow.HeightInVixels + 25f;
 
             // map selector
-            var mapOptions = GameOptionHelpers.GetMapOptions().FindAll(m => m.Name == mapCanonicalName);
+            var mapOptions = GameOptionHelpers.GetMapOptions().FindAll(m => m.Name == MapManager.Instance.ConvertToUiName(mapCanonicalName));
             var mapSelector = new RowSelectorControl(this, newGame, "MAP", mapOptions, false)
             {
                 RelativePositionInVixels = new Vector2(99f, y),
