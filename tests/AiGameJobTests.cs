@@ -252,12 +252,13 @@ namespace Tanks2Tests
 
         /// <summary>
         /// Moves the unit at from to to: the unit, the destination cell, NEXT, then CONFIRM (with
-        /// the attack the move offers first, if any).
+        /// the attack the move offers first, if any). Each action bar slides in for 0.3 s (20
+        /// frames) before its buttons are tapped.
         /// </summary>
         private void Move(GameDriver driver, MapPosition from, MapPosition to)
         {
             driver.Click(driver.Find<UnitControl>(u => u.Unit != null && u.Unit.Position == from));
-            driver.Step(10);
+            driver.Step(20);
             var map = driver.Find<MapControl>();
             var cell = map.GetCellRectangleInPixels(to.X, to.Y).Center.ToVector2() * map.ResolutionProvider.DeviceScale;
             foreach (var button in new[] { ButtonState.Pressed, ButtonState.Released })
@@ -270,7 +271,7 @@ namespace Tanks2Tests
 
             driver.Step();
             driver.Click(driver.FindText("NEXT"));
-            driver.Step(10);
+            driver.Step(20);
             driver.Click(driver.FindText("CONFIRM"));
         }
 
