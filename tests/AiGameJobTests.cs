@@ -3,15 +3,11 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using MelneLor.Controls;
-using MelneLor.GameStateManagement;
-using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Input;
 using Tanks2Engine.AI;
 using Tanks2Engine.Game;
 using Tanks2Engine.Maps;
 using Tanks2Engine.Perks;
 using Tanks2Engine.Units;
-using Tanks2Server;
 using Tanks2WP8.AI;
 using Tanks2WP8.Constants;
 using Tanks2WP8.Earnables;
@@ -32,10 +28,6 @@ namespace Tanks2Tests
     [Collection("MonoGame")]
     public class AiGameJobTests
     {
-        private static readonly TimeSpan Frame = TimeSpan.FromMilliseconds(16);
-        private readonly InputState _input = new InputState();
-        private TimeSpan _inputTime = TimeSpan.FromHours(1);
-
         [Fact]
         public void AGameAgainstTheComputerIsPlayedToAWinThatPaysXpAndCoins()
         {
@@ -146,10 +138,7 @@ namespace Tanks2Tests
         [Fact]
         public void TheGamesListShowsLocalAndOnlineGamesByWhoseTurnAndOpensOne()
         {
-            var server = new GameServer(0);
-            server.Start();
-            NetworkOperations.ServerAddress = server.Address;
-            try
+            using (new LocalServer())
             {
                 var home = GameDriver.NewHome();
                 WriteSettings(home, "{\"TutorialShown\":true}");
@@ -192,11 +181,6 @@ namespace Tanks2Tests
                     driver.RunUntil(() => hud.CanSubmitTurn);
                     Assert.Equal("BoomTownV3", hud.TurnBuilder.Game.Map.CanonicalName);
                 }
-            }
-            finally
-            {
-                NetworkOperations.ServerAddress = null;
-                server.Stop();
             }
         }
 
@@ -255,20 +239,12 @@ namespace Tanks2Tests
         /// the attack the move offers first, if any). Each action bar slides in for 0.3 s (20
         /// frames) before its buttons are tapped.
         /// </summary>
-        private void Move(GameDriver driver, MapPosition from, MapPosition to)
+        private static void Move(GameDriver driver, MapPosition from, MapPosition to)
         {
             driver.Click(driver.Find<UnitControl>(u => u.Unit != null && u.Unit.Position == from));
             driver.Step(20);
             var map = driver.Find<MapControl>();
-            var cell = map.GetCellRectangleInPixels(to.X, to.Y).Center.ToVector2() * map.ResolutionProvider.DeviceScale;
-            foreach (var button in new[] { ButtonState.Pressed, ButtonState.Released })
-            {
-                _inputTime += Frame;
-                var mouse = new MouseState((int)cell.X, (int)cell.Y, 0, button, ButtonState.Released, ButtonState.Released, ButtonState.Released, ButtonState.Released);
-                _input.Update(new KeyboardState(), mouse, _inputTime);
-                map.Screen.HandleInput(new GameTime(_inputTime, Frame), _input);
-            }
-
+            driver.Tap(map.Screen, map.GetCellRectangleInPixels(to.X, to.Y).Center.ToVector2() * map.ResolutionProvider.DeviceScale);
             driver.Step();
             driver.Click(driver.FindText("NEXT"));
             driver.Step(20);

@@ -7,7 +7,9 @@ using MelneLor.Controls;
 using MelneLor.GameStateManagement;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
+using Tanks2Server;
 using Tanks2WP8;
+using Tanks2WP8.Networking;
 using Xunit;
 
 namespace Tanks2Tests
@@ -137,16 +139,43 @@ namespace Tanks2Tests
         public void Click(Control control)
         {
             Point middle = control.AbsoluteBoundsInPixels.Center;
-            var position = (middle.ToVector2() * control.ResolutionProvider.DeviceScale).ToPoint();
+            Tap(control.Screen, middle.ToVector2() * control.ResolutionProvider.DeviceScale);
+            Step();
+        }
+
+        /// <summary>
+        /// Presses and releases the mouse at a point of the window (device pixels) on the screen.
+        /// </summary>
+        public void Tap(GameScreen screen, Vector2 position)
+        {
             foreach (var button in new[] { ButtonState.Pressed, ButtonState.Released })
             {
                 _inputTime += Frame;
-                var mouse = new MouseState(position.X, position.Y, 0, button, ButtonState.Released, ButtonState.Released, ButtonState.Released, ButtonState.Released);
+                var mouse = new MouseState((int)position.X, (int)position.Y, 0, button, ButtonState.Released, ButtonState.Released, ButtonState.Released, ButtonState.Released);
                 _input.Update(new KeyboardState(), mouse, _inputTime);
-                control.Screen.HandleInput(new GameTime(_inputTime, Frame), _input);
+                screen.HandleInput(new GameTime(_inputTime, Frame), _input);
+            }
+        }
+
+        /// <summary>
+        /// Runs run with the console's error stream (where the game reports failures and the
+        /// stand-ins what they are asked to do) captured, and gives what was written to it.
+        /// </summary>
+        public static string CaptureErrors(Action run)
+        {
+            var errors = new StringWriter();
+            var oldError = Console.Error;
+            Console.SetError(errors);
+            try
+            {
+                run();
+            }
+            finally
+            {
+                Console.SetError(oldError);
             }
 
-            Step();
+            return errors.ToString();
         }
 
         /// <summary>
@@ -158,6 +187,27 @@ namespace Tanks2Tests
             Game.Dispose();
             AndroidGameActivity.SkipRun = false;
             Environment.SetEnvironmentVariable("HOME", _oldHome);
+        }
+    }
+
+    /// <summary>
+    /// The game server stand-in on a free port of this machine, with the game's NetworkOperations
+    /// pointed at it until it is disposed.
+    /// </summary>
+    public sealed class LocalServer : IDisposable
+    {
+        public LocalServer()
+        {
+            Server.Start();
+            NetworkOperations.ServerAddress = Server.Address;
+        }
+
+        public GameServer Server { get; } = new GameServer(0);
+
+        public void Dispose()
+        {
+            NetworkOperations.ServerAddress = null;
+            Server.Stop();
         }
     }
 }

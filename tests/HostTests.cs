@@ -1,9 +1,7 @@
 using System;
-using System.IO;
 using System.Linq;
 using MelneLor.Controls;
 using Tanks2Engine.Game;
-using Tanks2Server;
 using Tanks2WP8.GameUI;
 using Tanks2WP8.Menus;
 using Tanks2WP8.Networking;
@@ -26,23 +24,16 @@ namespace Tanks2Tests
         {
             // Failures are reported (AndroidLogger, BugSense) on the console's error stream. (Sound
             // is not checked: once one game of the test run is disposed, MonoGame has no audio.)
-            var errors = new StringWriter();
-            var oldError = Console.Error;
-            Console.SetError(errors);
-            try
+            var errors = GameDriver.CaptureErrors(() =>
             {
                 using (var driver = new GameDriver())
                 {
                     driver.WaitForScreen<MainMenuScreen>();
                     Assert.True(driver.FindText("PLAY").IsVisible);
                 }
-            }
-            finally
-            {
-                Console.SetError(oldError);
-            }
+            });
 
-            Assert.True(!errors.ToString().Contains("ContentLoadException"), errors.ToString());
+            Assert.True(!errors.Contains("ContentLoadException"), errors);
         }
 
         [Fact]
@@ -123,10 +114,7 @@ namespace Tanks2Tests
         [Fact]
         public void LaunchParameterOfAGameOpensItsLoadScreenForASignedInUser()
         {
-            var server = new GameServer(0);
-            server.Start();
-            NetworkOperations.ServerAddress = server.Address;
-            try
+            using (new LocalServer())
             {
                 string home;
                 Guid gameId;
@@ -152,11 +140,6 @@ namespace Tanks2Tests
                     driver.WaitForScreen<PlayGameScreen>();
                     Assert.Equal("BoomTownV3", driver.Find<HudControl>().TurnBuilder.Game.Map.CanonicalName);
                 }
-            }
-            finally
-            {
-                NetworkOperations.ServerAddress = null;
-                server.Stop();
             }
         }
 

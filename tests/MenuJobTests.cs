@@ -119,10 +119,7 @@ namespace Tanks2Tests
         [Fact]
         public void CreditsLinksOpenThroughNavigation()
         {
-            var opened = new StringWriter();
-            var oldError = Console.Error;
-            Console.SetError(opened);
-            try
+            var opened = GameDriver.CaptureErrors(() =>
             {
                 using (var driver = new GameDriver())
                 {
@@ -132,15 +129,11 @@ namespace Tanks2Tests
                     driver.Click(driver.FindText("WEBSITE"));
                     driver.Click(driver.Find<SpriteControl>(c => c.ToString() == "SpriteControl: TwitterIcon"));
                 }
-            }
-            finally
-            {
-                Console.SetError(oldError);
-            }
+            });
 
             // The stand-in activity reports each intent it is asked to start.
-            Assert.Contains("StartActivity android.intent.action.VIEW http://www.studio-site.example", opened.ToString());
-            Assert.Contains("StartActivity android.intent.action.VIEW http://www.twitter.com/examplestudio", opened.ToString());
+            Assert.Contains("StartActivity android.intent.action.VIEW http://www.studio-site.example", opened);
+            Assert.Contains("StartActivity android.intent.action.VIEW http://www.twitter.com/examplestudio", opened);
         }
 
         [Fact]

@@ -8,7 +8,6 @@ using MelneLor.GameStateManagement;
 using Tanks2Engine.Actions;
 using Tanks2Engine.Game;
 using Tanks2Engine.Units;
-using Tanks2Server;
 using Tanks2WP8.Earnables;
 using Tanks2WP8.GameUI;
 using Tanks2WP8.Menus;
@@ -32,18 +31,11 @@ namespace Tanks2Tests
     public class OnlineTests : IDisposable
     {
         private const string Map = "BoomTownV3";
-        private readonly GameServer _server = new GameServer(0);
-
-        public OnlineTests()
-        {
-            _server.Start();
-            NetworkOperations.ServerAddress = _server.Address;
-        }
+        private readonly LocalServer _local = new LocalServer();
 
         public void Dispose()
         {
-            NetworkOperations.ServerAddress = null;
-            _server.Stop();
+            _local.Dispose();
         }
 
         /// <summary>
@@ -323,7 +315,7 @@ namespace Tanks2Tests
                 // The third toggle is the notifications'.
                 driver.Click(driver.Controls().OfType<ToggleControl>().ElementAt(2).Children.First());
 
-                driver.RunUntil(() => _server.NotificationToken("alice@example.com") != null);
+                driver.RunUntil(() => _local.Server.NotificationToken("alice@example.com") != null);
                 Assert.True(PlatformDependencies.Settings.NotificationsAreEnabled);
             }
         }
