@@ -24,10 +24,5 @@ namespace Tanks2Engine.Actions
             SpendPower(turnBuilder, ActivePerk.AirStrike);
             ApplyCombatResults(turnBuilder, null, results);
         }
-
-        public override GameAction Clone()
-        {
-            return new AirStrikePerkAction { Target = Target };
-        }
     }
 }

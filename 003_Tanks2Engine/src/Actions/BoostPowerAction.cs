@@ -14,10 +14,5 @@ namespace Tanks2Engine.Actions
             var stats = turnBuilder.Game.PlayerStats[turnBuilder.CurrentPlayer];
             stats.Power = Math.Max(stats.Power, ActivePerkInfo.GetCost(stats.ActivePerk));
         }
-
-        public override GameAction Clone()
-        {
-            return new BoostPowerAction();
-        }
     }
 }

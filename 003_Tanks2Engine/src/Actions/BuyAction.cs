@@ -40,10 +40,5 @@ namespace Tanks2Engine.Actions
             stats.Power += GetPowerEarned(turnBuilder);
             turnBuilder.Game.Units.Add(new Unit(UnitType, turnBuilder.CurrentPlayer) { Id = UnitId, Position = Position });
         }
-
-        public override GameAction Clone()
-        {
-            return new BuyAction { UnitId = UnitId, UnitType = UnitType, Position = Position };
-        }
     }
 }

@@ -11,10 +11,5 @@ namespace Tanks2Engine.Actions
             : base(ActivePerk.Charge)
         {
         }
-
-        public override GameAction Clone()
-        {
-            return new ChargePerkAction();
-        }
     }
 }

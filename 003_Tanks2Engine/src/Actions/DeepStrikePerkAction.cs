@@ -25,10 +25,5 @@ namespace Tanks2Engine.Actions
             SpendPower(turnBuilder, ActivePerk.DeepStrike);
             turnBuilder.Game.Units.Add(new Unit(UnitType.Scout, turnBuilder.CurrentPlayer) { Id = UnitId, Position = Position });
         }
-
-        public override GameAction Clone()
-        {
-            return new DeepStrikePerkAction { UnitId = UnitId, Position = Position };
-        }
     }
 }

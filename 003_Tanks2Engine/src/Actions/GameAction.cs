@@ -17,7 +17,13 @@ namespace Tanks2Engine.Actions
             turnBuilder.Game.ActionsPlayed.Add(this);
         }
 
-        public abstract GameAction Clone();
+        /// <summary>
+        /// Actions hold only values, so a member-wise copy is a full copy.
+        /// </summary>
+        public GameAction Clone()
+        {
+            return (GameAction)MemberwiseClone();
+        }
 
         protected abstract void Apply(TurnBuilder turnBuilder);
 

@@ -30,10 +30,5 @@ namespace Tanks2Engine.Actions
 
             SpendPower(turnBuilder, ActivePerk.Heal);
         }
-
-        public override GameAction Clone()
-        {
-            return new HealPerkAction();
-        }
     }
 }

@@ -17,10 +17,5 @@ namespace Tanks2Engine.Actions
             SpendPower(turnBuilder, ActivePerk.Hover);
             turnBuilder.GetUnitById(UnitId).Flags |= UnitFlags.Hover;
         }
-
-        public override GameAction Clone()
-        {
-            return new HoverPerkAction { UnitId = UnitId };
-        }
     }
 }

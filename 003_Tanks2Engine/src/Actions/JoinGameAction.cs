@@ -25,10 +25,5 @@ namespace Tanks2Engine.Actions
             stats.PassivePerk = PassivePerk;
             stats.Skin = Skin;
         }
-
-        public override GameAction Clone()
-        {
-            return new JoinGameAction { HeroType = HeroType, ActivePerk = ActivePerk, PassivePerk = PassivePerk, Skin = Skin };
-        }
     }
 }

@@ -14,8 +14,7 @@ namespace Tanks2Engine.Actions
     {
         public IEnumerable<UnitPerkResult> GetResults(TurnBuilder turnBuilder)
         {
-            return turnBuilder.Game.Units
-                .Where(u => u.Owner == turnBuilder.OtherPlayer)
+            return turnBuilder.GetEnemyUnits(false)
                 .Select(u => new UnitPerkResult { UnitId = u.Id })
                 .ToList();
         }
@@ -28,11 +27,6 @@ namespace Tanks2Engine.Actions
             }
 
             SpendPower(turnBuilder, ActivePerk.Magnet);
-        }
-
-        public override GameAction Clone()
-        {
-            return new MagnetPerkAction();
         }
     }
 }

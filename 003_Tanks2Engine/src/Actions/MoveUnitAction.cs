@@ -111,10 +111,5 @@ namespace Tanks2Engine.Actions
             else
                 unit.Flags |= UnitFlags.Defending;
         }
-
-        public override GameAction Clone()
-        {
-            return new MoveUnitAction(Seed) { UnitId = UnitId, Destination = Destination, AttackTarget = AttackTarget };
-        }
     }
 }

@@ -12,10 +12,5 @@ namespace Tanks2Engine.Actions
             : base(ActivePerk.DoubleDamage)
         {
         }
-
-        public override GameAction Clone()
-        {
-            return new WeaponsFreePerkAction();
-        }
     }
 }

@@ -38,13 +38,7 @@ namespace Tanks2Engine.Units
         /// </summary>
         public Unit Clone()
         {
-            return new Unit(Type, Owner)
-            {
-                Position = Position,
-                Hp = Hp,
-                Id = Id,
-                Flags = Flags
-            };
+            return (Unit)MemberwiseClone();
         }
     }
 }
