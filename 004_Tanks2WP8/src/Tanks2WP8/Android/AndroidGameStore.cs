@@ -10,8 +10,8 @@ using Tanks2Engine.NetworkHelpers;
 using Tanks2Engine.Utilities;
 using Tanks2WP8.Data;
 using Tanks2WP8.GameUI;
+using Tanks2WP8.Networking;
 using Tanks2WP8.Platform;
-using CoreGameData = Tanks2Engine.Game.GameData;
 
 namespace Tanks2WP8.Android
 {
@@ -131,9 +131,9 @@ namespace Tanks2WP8.Android
                             LastPlayed = roundState.LastPlayed,
                             RuleSetVerion = roundState.RuleSetVerion
                         },
-                        PreviousState = SerializeState(roundState.PreviousState),
+                        PreviousState = NetworkOperations.SerializeGameState(roundState.PreviousState),
                         PreviousActions = NetworkTypeConversion.SerializeActions(roundState.PreviousActions),
-                        CurrentState = SerializeState(current),
+                        CurrentState = NetworkOperations.SerializeGameState(current),
                         SkillLevel = roundState.AiSkillLevel
                     };
 
@@ -225,11 +225,6 @@ namespace Tanks2WP8.Android
         /// <summary>
         /// The state in the network form, as the server keeps it; null stays null.
         /// </summary>
-        static string SerializeState(CoreGameData state)
-        {
-            return state == null ? null : JsonConvert.SerializeObject(NetworkTypeConversion.ConvertGameState(state));
-        }
-
         static string GetGamePath(Guid gameId)
         {
             return Path.Combine(GamesPath, gameId + ".txt");

@@ -23,12 +23,6 @@ namespace Tanks2WP8.Earnables
       // All pictures come from the one Store sheet, loaded when the class is first used.
       SpriteSheet storeSheet = SpriteSheet.GetSheet("Store");
 
-      // The XP boosts and GoldNugget have no picture, so callers must allow a null Sprite for
-      // them.
-      Info[Purchasable.EarnXpFaster] = new PurchasableUiInfo { Sprite = null };
-      Info[Purchasable.EarnXpFaster] = new PurchasableUiInfo { Sprite = null };
-      Info[Purchasable.EarnXpFaster] = new PurchasableUiInfo { Sprite = null };
-      Info[Purchasable.GoldCoins] = new PurchasableUiInfo { Sprite = null };
       Info[Purchasable.TurnOffAds] = new PurchasableUiInfo
       {
         Sprite = storeSheet.GetSprite("RemoveAds")
