@@ -27,13 +27,14 @@ namespace ContentGen
             int[] sizes = File.ReadAllText(Path.Combine(lists, "AssetSizes.txt"))
                 .Split((char[])null, StringSplitOptions.RemoveEmptyEntries).Select(int.Parse).ToArray();
             List<Sheet> sheets = ReadSheets(Lines(Path.Combine(lists, "Sprites.txt")));
+            List<string[]> textures = Lines(Path.Combine(lists, "Textures.txt"));
 
             foreach (int size in sizes)
             {
                 foreach (Sheet sheet in sheets)
                     WriteSpriteSheet(Path.Combine(output, "Sprites", sheet.File + "-" + size + ".xnb"), sheet, size);
 
-                foreach (string[] texture in Lines(Path.Combine(lists, "Textures.txt")))
+                foreach (string[] texture in textures)
                     WriteTexture(Path.Combine(output, "Textures", texture[0] + "-" + size + ".xnb"), Disc(ToPixels(int.Parse(texture[1]), size)));
             }
 

@@ -304,19 +304,19 @@ namespace Tanks2Server
             User user;
             Game game;
             ResponseCode code = Find(request.PlayerId, request.GameId, out user, out game);
-            if (code == ResponseCode.OK && request.MoveNumber == game.MoveNumber - 1 && game.CurrentState == request.FinalState)
+            if (code != ResponseCode.OK)
+            {
+                return Code<PlayMoveResponse>(code);
+            }
+
+            if (request.MoveNumber == game.MoveNumber - 1 && game.CurrentState == request.FinalState)
             {
                 return new PlayMoveResponse();
             }
 
-            if (code == ResponseCode.OK && (request.MoveNumber != game.MoveNumber || game.Players[game.MoveNumber % 2] != user))
+            if (request.MoveNumber != game.MoveNumber || game.Players[game.MoveNumber % 2] != user)
             {
-                code = ResponseCode.BadRequest;
-            }
-
-            if (code != ResponseCode.OK)
-            {
-                return Code<PlayMoveResponse>(code);
+                return Code<PlayMoveResponse>(ResponseCode.BadRequest);
             }
 
             game.PreviousState = game.CurrentState;
