@@ -14,6 +14,7 @@ using Tanks2Engine.Objectives;
 using Tanks2Engine.Perks;
 using Tanks2Engine.Units;
 using Tanks2Engine.Utilities;
+using Tanks2WP8.Networking;
 using Xunit;
 
 namespace Tanks2Tests
@@ -310,8 +311,8 @@ namespace Tanks2Tests
             game.PlayerStats[1].ObjectivesEarned = new List<GameObjective> { GameObjective.CaptureCities };
             Place(game, UnitType.Medic, 1, 2, 3).Flags = UnitFlags.Hover | UnitFlags.Defending;
 
-            // The app sends the engine's GameData as it is and reads it back as a GameState.
-            var back = NetworkTypeConversion.CovertToGameData(JsonConvert.SerializeObject(game), null, "CoarseV2", 3, (int)GameStatus.InProgress);
+            // The app sends the state as NetworkOperations.SerializeGameState writes it and reads it back as a GameState.
+            var back = NetworkTypeConversion.CovertToGameData(NetworkOperations.SerializeGameState(game), null, "CoarseV2", 3, (int)GameStatus.InProgress);
             var state = JsonConvert.SerializeObject(NetworkTypeConversion.ConvertGameState(game));
             Assert.Equal(state, JsonConvert.SerializeObject(NetworkTypeConversion.ConvertGameState(back)));
             Assert.Equal(game.Map.StartPositions, back.Map.StartPositions);

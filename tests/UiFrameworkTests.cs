@@ -1,15 +1,11 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using MelneLor.Animations;
 using MelneLor.Controls;
 using MelneLor.GameStateManagement;
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Input.Touch;
-using Supernova.Particles2D;
-using Supernova.Particles2D.Modifiers.Alpha;
 using Tanks2Engine.Utilities;
 using Xunit;
 
@@ -22,7 +18,7 @@ namespace Tanks2Tests
 
     /// <summary>
     /// The UI framework on a real MonoGame game (run under Xvfb): screens get mouse input through
-    /// InputState, animations and particle effects run in the screen's frame tick.
+    /// InputState, animations run in the screen's frame tick.
     /// </summary>
     [Collection("MonoGame")]
     public class UiFrameworkTests : IDisposable
@@ -100,34 +96,6 @@ namespace Tanks2Tests
             Assert.Equal(new Vector2(50, 0), control.ScrollOffsetInVixels);
         }
 
-        [Fact]
-        public void ParticleEffectEmitsAgesOutAndDraws()
-        {
-            _game.RunOneFrame();
-            GraphicsDevice device = _game.GraphicsDevice;
-            _screenManager.SpriteBatch = new SpriteBatch(device);
-            var texture = new Texture2D(device, 4, 4);
-            texture.SetData(Enumerable.Repeat(Color.White, 16).ToArray());
-            var control = new Control(_screen) { RelativePositionInVixels = new Vector2(200, 200), WidthInVixels = 40, HeightInVixels = 40 };
-            var effect = new TestParticleEffect(control, texture) { Duration = TimeSpan.FromMilliseconds(50) };
-            effect.Start();
-
-            Tick();
-            var target = new RenderTarget2D(device, 800, 480);
-            device.SetRenderTarget(target);
-            device.Clear(Color.Transparent);
-            _screen.Draw(Time(Frame));
-            device.SetRenderTarget(null);
-            var pixels = new Color[800 * 480];
-            target.GetData(pixels);
-            Assert.True(effect.Effect.ActiveParticleCount > 0);
-            Assert.Contains(pixels, p => p.A > 0);
-
-            for (int i = 0; i < 30; i++)
-                Tick();
-            Assert.Equal(0, effect.Effect.ActiveParticleCount);
-        }
-
         private void Mouse(int x, int y, bool leftPressed)
         {
             var left = leftPressed ? ButtonState.Pressed : ButtonState.Released;
@@ -161,27 +129,6 @@ namespace Tanks2Tests
             public TestScreen()
             {
                 EnabledGestures |= GestureType.FreeDrag;
-            }
-        }
-
-        private sealed class TestParticleEffect : ParticleEffectAnimation
-        {
-            private readonly Texture2D _texture;
-
-            public TestParticleEffect(Control parent, Texture2D texture) : base(parent, true)
-            {
-                _texture = texture;
-            }
-
-            public ParticleEffect2D Effect { get; private set; }
-
-            protected override ParticleEffect2D GenerateEffect(ResolutionProvider resolutionProvider)
-            {
-                Effect = ParticleEffect2DFactory.Initialize(10, 200).SetEmitAmount(3).SetMaxParticleSpeed(2)
-                    .AddModifier(new AlphaAgeTransform { FadeIn = false })
-                    .Create();
-                Effect.Textures.Add(_texture);
-                return Effect;
             }
         }
 

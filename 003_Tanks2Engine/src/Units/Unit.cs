@@ -5,8 +5,8 @@ namespace Tanks2Engine.Units
     using Tanks2Engine.Maps;
 
     /// <summary>
-    /// A unit on the map. Owner is the player index, or -1 for walls. The property names equal
-    /// those of NetworkTypes.Unit, because the game state is sent as this class's JSON.
+    /// A unit on the map. Owner is the player index, or -1 for walls. NetworkTypeConversion turns
+    /// it into NetworkTypes.Unit, the form the game state is sent in, and back.
     /// </summary>
     public class Unit
     {

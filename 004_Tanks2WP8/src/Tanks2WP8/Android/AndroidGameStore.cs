@@ -222,9 +222,6 @@ namespace Tanks2WP8.Android
                 });
         }
 
-        /// <summary>
-        /// The state in the network form, as the server keeps it; null stays null.
-        /// </summary>
         static string GetGamePath(Guid gameId)
         {
             return Path.Combine(GamesPath, gameId + ".txt");

@@ -96,16 +96,9 @@ namespace Tanks2WP8.GameUI
                 {
                     {"GAME VICTORY", new [] { GameObjective.WinGame}},
                     {"GAME DEFEAT", new [] { GameObjective.LoseGame}},
-                    {"OPPONENT BEATEN", new [] { GameObjective.BeatOpponent}},
-                    {"WON WITH MORE CITIES", new [] { GameObjective.WinWithMoreCities}},
                     {"UNITS KILLED", new [] { GameObjective.Destroy }},
                     {"CITIES CAPTURED", new [] { GameObjective.CaptureCities}},
-                    {"MULTIPLE CAPTURES", new [] { GameObjective.MultiCapture}},
                     {"BARRACKS CAPTURED", new [] { GameObjective.CreateBases}},
-                    {"ROWS FILLED", new [] { GameObjective.FillRow}},
-                    {"MAP FILLED", new [] { GameObjective.FillMap}},
-                    {"COINS EARNED", new [] { GameObjective.EarnCoins}},
-                    {"POWER EARNED", new [] { GameObjective.EarnPower}},
                 };
 
             this._hasDoubleDown = turnBuilder.Game.PlayerStats[playerIndex].PassivePerk == PassivePerk.DoubleDown;

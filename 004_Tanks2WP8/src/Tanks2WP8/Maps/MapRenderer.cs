@@ -39,7 +39,7 @@ namespace Tanks2WP8.Maps
         };
 
         /// <summary>
-        /// Same 4-bit mask layout as RoadSprites, counting destroyed-wall neighbours; index 0 is
+        /// Same 4-bit mask layout as RoadSprites, counting wall neighbours; index 0 is
         /// never read because an isolated wall takes the heuristic path instead.
         /// </summary>
         private static readonly string[] DestroyedWallSprites =
@@ -157,7 +157,7 @@ namespace Tanks2WP8.Maps
                             CreateWaterTile(spriteSheet, column, row, tileData);
                             AddCliffs(column, row, width, height, mapData, tileData, mostCommon, spriteSheet);
                             break;
-                        // Forest, mountains, roads, bridges and walls get a plains or desert
+                        // Forest, mountains, roads, walls, cities and barracks get a plains or desert
                         // ground that follows their neighbours, so the top sprite sits on matching
                         // ground.
                         default:
@@ -182,7 +182,7 @@ namespace Tanks2WP8.Maps
                     switch (tileType)
                     {
                         case TerrainType.Wall:
-                            // Only bridges and walls that continue a road in a single-tile line
+                            // Only walls that continue a road in a single-tile line
                             // get road graphics; the rest keep their plain background.
                             readyForFinalPass[column, row] = ShouldTreatAsRoad(column, row, width, height, mapData);
                             break;
@@ -214,7 +214,7 @@ namespace Tanks2WP8.Maps
                     {
                         // This overwrites the ground detail sprite set in the first pass; the mask
                         // is built from readyForFinalPass, so road pieces also join up with
-                        // qualifying bridges and walls.
+                        // qualifying walls.
                         mapUi[column, row].DetailSprite = spriteSheet.GetSprite(DetermineRoadSprite(column, row, width, height, readyForFinalPass));
                     }
                 }
@@ -380,7 +380,7 @@ namespace Tanks2WP8.Maps
             return @"DestroyedWalls." + DestroyedWallSprites[sprite];
         }
 
-        // Determines whether a bridge or wall or destroyed wall adjacent to a road should be
+        // Determines whether a wall adjacent to a road should be
         // treated like a road. In other words, we only want to show straight roads
         // going over eg a river one tile at a time.
         private static bool ShouldTreatAsRoad(int column, int row, int width, int height, Map map)

@@ -34,7 +34,7 @@ namespace Tanks2WP8.Networking
 
         /// <summary>
         /// Points the api and the news at another server (e.g. "http://127.0.0.1:5080/", with the
-        /// closing slash); null keeps the addresses below. Read from TANKS2_SERVER; the start may set it.
+        /// closing slash); null keeps the addresses below. Read from the environment variable TANKS2_SERVER.
         /// </summary>
         public static string ServerAddress { get; set; } = Environment.GetEnvironmentVariable("TANKS2_SERVER");
         
