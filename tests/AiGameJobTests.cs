@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -81,6 +82,20 @@ namespace Tanks2Tests
                 var hud = driver.Find<HudControl>();
                 Func<PlayerStats> stats = () => hud.TurnBuilder.Game.PlayerStats[p];
 
+                // Every unit seen on the map (by owner) and every place the player held, watched
+                // through the turns that follow, to check the summary against what happened.
+                var units = new Dictionary<Guid, int>();
+                var held = new HashSet<MapPosition>();
+                var heldAtStart = state.CapturedPositions[p].ToList();
+                Func<bool> watch = () =>
+                {
+                    foreach (var unit in hud.TurnBuilder.Game.Units.Where(u => u.Owner >= 0))
+                        units[unit.Id] = unit.Owner;
+                    held.UnionWith(hud.TurnBuilder.Game.CapturedPositions[p]);
+                    return true;
+                };
+                watch();
+
                 // Buy a scout, then take the turn back (10 coins).
                 driver.Click(driver.Find<BarracksControl>(b => b.Position == state.Map.StartPositions[p]));
                 driver.Step(20);
@@ -105,14 +120,34 @@ namespace Tanks2Tests
 
                 // The computer plays its turn, then the player's next turn is played for him (5 coins).
                 driver.Click(driver.FindText("SUBMIT TURN"));
-                driver.RunUntil(() => hud.TurnBuilder.Game.MoveNumber == 12 + p && hud.CanSubmitTurn, 6000);
+                driver.RunUntil(() => watch() && hud.TurnBuilder.Game.MoveNumber == 12 + p && hud.CanSubmitTurn, 6000);
                 Assert.Equal(19, stats().CityPoints);
                 BuyOption(driver, "AUTOPLAY");
                 Assert.Equal(0, EarnableManager.Instance.Coins);
 
                 // The win, its summary stages and the review prompt, back to the games list.
+                List<string> score = null;
+                GameData final = null;
+                var xpRows = new HashSet<string>();
                 driver.RunUntil(() =>
                 {
+                    var summary = driver.Controls().OfType<EndOfGameControl>().FirstOrDefault();
+                    if (summary == null)
+                    {
+                        watch();
+                    }
+                    else
+                    {
+                        // The score stage: opponent, map, rounds, kills, deaths, points; then the XP rows.
+                        var row = Control.GetChildrenRecursively(summary).OfType<StyledTextBlock>().Select(b => b.BodyText).ToList();
+                        if (score == null && row.Count == 6)
+                        {
+                            (score, final) = (row, hud.TurnBuilder.Game);
+                        }
+
+                        xpRows.UnionWith(Texts(summary));
+                    }
+
                     var next = driver.Controls().FirstOrDefault(c => c.IsVisible && c.IsEnabled && ((c as ThreeGrid)?.Text == "CONTINUE" || (c as ThreeGrid)?.Text == "PLAY"));
                     var dialog = driver.Controls().OfType<DialogPopup>().FirstOrDefault(d => Texts(d).Contains("RATE GAME"));
                     if (dialog != null)
@@ -128,6 +163,10 @@ namespace Tanks2Tests
                     return driver.TopScreen is GamesScreen;
                 }, 8000);
                 Assert.True(EarnableManager.Instance.Coins > 0 && EarnableManager.Instance.Xp > 0);
+                Func<int, string> destroyed = owner => units.Count(u => u.Value == owner && !final.Units.Any(alive => alive.Id == u.Key)).ToString();
+                Assert.Equal(new[] { destroyed(a), destroyed(p) }, score.Skip(3).Take(2));
+                Assert.Subset(xpRows, new HashSet<string> { "GAME VICTORY", "UNITS KILLED", "CITIES CAPTURED" });
+                Assert.Equal(held.Except(heldAtStart).Any(c => final.Map[c] == TerrainType.Barracks), xpRows.Contains("BARRACKS CAPTURED"));
                 Assert.Equal(1, StatsManager.Instance.Wins);
                 driver.Step(60);
                 Assert.Empty(store.LocalGames());

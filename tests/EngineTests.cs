@@ -128,6 +128,7 @@ namespace Tanks2Tests
             Assert.True(tb.FindPossibleMoves(scout).Contains(new MapPosition(8, 5)));
             tb.PlayAction(Move(scout, 8, 5, new MapPosition(7, 5)));
             Assert.Null(tb.GetUnitByPosition(new MapPosition(7, 5)));
+            Assert.Equal(new[] { GameObjective.Destroy }, game.PlayerStats[0].ObjectivesEarned);
             tb.AdvanceToNextTurn();
 
             Assert.True(tb.FindPossibleMoves(enemy).Contains(new MapPosition(9, 5)));
@@ -148,6 +149,7 @@ namespace Tanks2Tests
             Assert.Contains(city, game.CapturedPositions[0]);
             Assert.True(scout.Flags.HasFlag(UnitFlags.Defending));
             Assert.Equal(new[] { city }, game.ComputeEndTurnData().CitiesOccupied);
+            Assert.Equal(new[] { GameObjective.Destroy, GameObjective.CaptureCities }, game.PlayerStats[0].ObjectivesEarned);
         }
 
         [Fact]
@@ -283,7 +285,7 @@ namespace Tanks2Tests
             tb.AdvanceToNextTurn();
             Assert.Equal(GameStatus.Player2Won, game.Status);
             Assert.True(tb.IsWinner(1));
-            Assert.Contains(GameObjective.WinGame, game.PlayerStats[1].ObjectivesEarned);
+            Assert.Contains(GameObjective.BeatOpponent, game.PlayerStats[1].ObjectivesEarned);
             Assert.Contains(GameObjective.LoseGame, game.PlayerStats[0].ObjectivesEarned);
         }
 
@@ -298,7 +300,7 @@ namespace Tanks2Tests
 
             Assert.Equal(GameStatus.Player1Resigned, game.Status);
             Assert.True(new TurnBuilder(game).IsWinner(1));
-            Assert.Equal(new[] { GameObjective.WinGame }, game.PlayerStats[1].ObjectivesEarned);
+            Assert.Equal(new[] { GameObjective.BeatOpponent }, game.PlayerStats[1].ObjectivesEarned);
             Assert.Equal(new[] { GameObjective.LoseGame }, game.PlayerStats[0].ObjectivesEarned);
         }
 
@@ -348,6 +350,13 @@ namespace Tanks2Tests
             var shelled = Move(artillery, 4, 6, enemy.Position).GetCombatResults(tb).ToList();
             Assert.Contains(shelled, r => r.Defender == enemy && r.DamageToDefender > 0);
             Assert.All(shelled, r => Assert.Equal(0, r.DamageToAttacker));
+
+            // Return fire that kills the attacker earns the defender's owner the kill.
+            tank.Hp = 1;
+            tb.PlayAction(Move(tank, 4, 7, enemy.Position));
+            Assert.DoesNotContain(tank, game.Units);
+            Assert.Equal(new[] { GameObjective.Destroy }, game.PlayerStats[1].ObjectivesEarned);
+            Assert.Null(game.PlayerStats[0].ObjectivesEarned);
         }
 
         [Fact]
@@ -365,6 +374,7 @@ namespace Tanks2Tests
             Assert.DoesNotContain(wall, game.Units);
             Assert.Equal(200 + GameConfig.Instance.KillWallMoney, game.PlayerStats[0].Money);
             Assert.Equal(GameConfig.Instance.PowerForDestroyingAWall, game.PlayerStats[0].Power);
+            Assert.Null(game.PlayerStats[0].ObjectivesEarned);
             var next = Place(game, UnitType.Tank, 0, 7, 5);
             Assert.True(new TurnBuilder(game).FindPossibleMoves(next).Contains(wall.Position));
         }

@@ -2,6 +2,7 @@ namespace Tanks2Engine.Actions
 {
     using System.Collections.Generic;
     using Tanks2Engine.Game;
+    using Tanks2Engine.Objectives;
     using Tanks2Engine.Perks;
     using Tanks2Engine.Units;
 
@@ -36,8 +37,9 @@ namespace Tanks2Engine.Actions
         }
 
         /// <summary>
-        /// Applies damage, heals, flags, deaths and kill earnings. attacker is null for an air
-        /// strike, which takes no return fire.
+        /// Applies damage, heals, flags, deaths and kill earnings; an enemy unit killed earns its
+        /// killer Destroy (a wall is no unit kill). attacker is null for an air strike, which takes
+        /// no return fire.
         /// </summary>
         protected static void ApplyCombatResults(TurnBuilder turnBuilder, Unit attacker, IEnumerable<CombatResult> results)
         {
@@ -50,6 +52,8 @@ namespace Tanks2Engine.Actions
                 {
                     game.Units.Remove(result.Defender);
                     AddEarnings(game, result.EarningsOnDefender);
+                    if (result.Defender.Owner == turnBuilder.OtherPlayer)
+                        game.TriggerGameObjective(turnBuilder.CurrentPlayer, GameObjective.Destroy);
                 }
 
                 if (attacker != null)
@@ -59,6 +63,7 @@ namespace Tanks2Engine.Actions
                     {
                         game.Units.Remove(attacker);
                         AddEarnings(game, result.EarningsOnAttacker);
+                        game.TriggerGameObjective(result.Defender.Owner, GameObjective.Destroy);
                     }
                 }
             }

@@ -5,11 +5,13 @@ namespace Tanks2Engine.Actions
     using Tanks2Engine.Config;
     using Tanks2Engine.Game;
     using Tanks2Engine.Maps;
+    using Tanks2Engine.Objectives;
     using Tanks2Engine.Units;
     using Tanks2Engine.Utilities;
 
     /// <summary>
-    /// Moves a unit, captures the city or barracks it ends on (if it can capture), then attacks
+    /// Moves a unit, captures the city or barracks it ends on (if it can capture; CaptureCities or
+    /// CreateBases is earned), then attacks
     /// AttackTarget, or defends when there is none. Crits are rolled from Seed, so the move replays
     /// alike on both sides. The Get* queries describe the move before it is applied.
     /// </summary>
@@ -104,6 +106,7 @@ namespace Tanks2Engine.Actions
                 turnBuilder.Game.CapturedPositions[turnBuilder.OtherPlayer].Remove(Destination);
                 turnBuilder.Game.CapturedPositions[turnBuilder.CurrentPlayer].Add(Destination);
                 turnBuilder.Game.PlayerStats[turnBuilder.CurrentPlayer].Power += capture.PowerEarned;
+                turnBuilder.Game.TriggerGameObjective(turnBuilder.CurrentPlayer, capture.TerrainType == TerrainType.City ? GameObjective.CaptureCities : GameObjective.CreateBases);
             }
 
             if (AttackTarget.HasValue)

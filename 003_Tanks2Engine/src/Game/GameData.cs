@@ -227,7 +227,7 @@ namespace Tanks2Engine.Game
         private void TriggerWin()
         {
             Status = (CurrentPlayer == 0) ? GameStatus.Player1Won : GameStatus.Player2Won;
-            TriggerGameObjective(CurrentPlayer, GameObjective.WinGame);
+            TriggerGameObjective(CurrentPlayer, GameObjective.BeatOpponent);
             TriggerGameObjective(1 - CurrentPlayer, GameObjective.LoseGame);
         }
 
@@ -238,7 +238,7 @@ namespace Tanks2Engine.Game
             // resigner had scored city points.
             if (MoveNumber > 9)
             {
-                TriggerGameObjective(1 - CurrentPlayer, GameObjective.WinGame);
+                TriggerGameObjective(1 - CurrentPlayer, GameObjective.BeatOpponent);
                 if (PlayerStats[CurrentPlayer].CityPoints > 0)
                 {
                     TriggerGameObjective(CurrentPlayer, GameObjective.LoseGame);

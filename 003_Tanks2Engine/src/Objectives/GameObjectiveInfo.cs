@@ -15,16 +15,6 @@ namespace Tanks2Engine.Objectives
         private static readonly Dictionary<GameObjective, GameObjectiveInfo> Objectives = new Dictionary<GameObjective, GameObjectiveInfo>
         {
             {
-                GameObjective.WinGame, new GameObjectiveInfo
-                {
-                    SinglePlayerXp = 200,
-                    SinglePlayerCoins = 2,
-                    MultiplayerXp = 500,
-                    MultiplayerCoins = 5,
-                    IsSingleInstance = true
-                }
-            },
-            {
                 GameObjective.LoseGame, new GameObjectiveInfo
                 {
                     SinglePlayerXp = 50,

@@ -94,7 +94,7 @@ namespace Tanks2WP8.GameUI
             _xpToAward = new Dictionary<string, int>();
             var objectiveMap = new Dictionary<string, GameObjective[]>()
                 {
-                    {"GAME VICTORY", new [] { GameObjective.WinGame}},
+                    {"GAME VICTORY", new [] { GameObjective.BeatOpponent}},
                     {"GAME DEFEAT", new [] { GameObjective.LoseGame}},
                     {"UNITS KILLED", new [] { GameObjective.Destroy }},
                     {"CITIES CAPTURED", new [] { GameObjective.CaptureCities}},
@@ -380,7 +380,7 @@ namespace Tanks2WP8.GameUI
                             teamKills = _turnBuilder.Game.PlayerStats[_playerIndex].ObjectivesEarned.Count(o => o == GameObjective.Destroy);
                         }
                         // 1 - _playerIndex assumes exactly two players, indexed 0 and 1. Deaths
-                        // are the opponent's KillUnit count.
+                        // are the opponent's Destroy count.
                         if (_turnBuilder.Game.PlayerStats[1 - _playerIndex].ObjectivesEarned != null)
                         {
                             enemyKills = _turnBuilder.Game.PlayerStats[1 - _playerIndex].ObjectivesEarned.Count(o => o == GameObjective.Destroy);
