@@ -99,12 +99,29 @@ namespace Tanks2Tests
         {
             Account("bob@example.com", "Bob");
             var gameId = Call(() => NetworkOperations.CreateGame(alice, new Contact { Email = "bob@example.com" }, Map, GameGenerator.GenerateGame(Map))).GameId;
-            var turn = new TurnBuilder(Call(() => NetworkOperations.FetchGame(alice, gameId)).CurrentState);
-            turn.PlayAction(new BuyAction { Position = turn.Game.Map.StartPositions[0], UnitType = UnitType.Tank });
+            BuyATankAndSubmit(alice, gameId);
+            return gameId;
+        }
+
+        /// <summary>
+        /// The player whose turn it is buys a tank on their start position and submits the turn.
+        /// </summary>
+        private static void BuyATankAndSubmit(Guid player, Guid gameId)
+        {
+            var turn = new TurnBuilder(Call(() => NetworkOperations.FetchGame(player, gameId)).CurrentState);
+            turn.PlayAction(new BuyAction { Position = turn.Game.Map.StartPositions[turn.CurrentPlayer], UnitType = UnitType.Tank });
             var actions = turn.Game.ActionsPlayed.ToList();
             turn.AdvanceToNextTurn();
-            Call(async () => { await NetworkOperations.PlayMove(alice, gameId, actions, turn.Game); return 0; });
-            return gameId;
+            Call(async () => { await NetworkOperations.PlayMove(player, gameId, actions, turn.Game); return 0; });
+        }
+
+        /// <summary>
+        /// As in a new process: the notification manager a game started earlier in this one made
+        /// listens to that game's push provider.
+        /// </summary>
+        private static void NewNotificationManager()
+        {
+            typeof(NotificationManager).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         }
 
         private static TurnBuilder Turn(GameDriver driver)
@@ -305,9 +322,7 @@ namespace Tanks2Tests
         [Fact]
         public void TurningNotificationsOnRegistersThePushTokenWithTheServer()
         {
-            // As in a new process: the notification manager a game started earlier in this one made
-            // listens to that game's push provider.
-            typeof(NotificationManager).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            NewNotificationManager();
             using (var driver = Start("alice@example.com", "Alice"))
             {
                 driver.Click(driver.Find<SpriteControl>(c => c.ToString() == "SpriteControl: SettingsButton"));
@@ -317,6 +332,30 @@ namespace Tanks2Tests
 
                 driver.RunUntil(() => _local.Server.NotificationToken("alice@example.com") != null);
                 Assert.True(PlatformDependencies.Settings.NotificationsAreEnabled);
+            }
+        }
+
+        [Fact]
+        public void AMovePushedByTheServerReloadsTheOpenGameWithIt()
+        {
+            NewNotificationManager();
+            using (var driver = Start("alice@example.com", "Alice"))
+            {
+                var gameId = AliceInvitesBob(PlatformDependencies.Settings.UserId.Value);
+                OpenGames(driver);
+                driver.RunUntil(() => driver.Controls().OfType<GameListItemControl>().Any());
+                driver.Click(driver.Find<GameListItemControl>());
+                var open = driver.WaitForScreen<PlayGameScreen>();
+                // Switched on (as Settings does) once the game is open: with notifications on, the
+                // games list does not fetch the online games when it opens.
+                PlatformDependencies.Settings.NotificationsAreEnabled = true;
+                NotificationManager.Instance.SettingsChanged();
+                driver.RunUntil(() => _local.Server.NotificationToken("alice@example.com") != null);
+
+                BuyATankAndSubmit(Account("bob@example.com", null), gameId);
+                var console = GameDriver.CaptureErrors(() => driver.RunUntil(() => driver.TopScreen != open && Turn(driver) != null && Turn(driver).Game.MoveNumber == 2));
+                Assert.Contains(Turn(driver).Game.Units, u => u.Owner == 1 && u.Type == UnitType.Tank);
+                Assert.Contains("Notification Your turn: Bob has played a move", console);
             }
         }
 

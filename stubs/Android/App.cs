@@ -169,19 +169,30 @@ namespace Android.App
 
     public class Notification
     {
+        internal string Title { get; private set; }
+
+        internal string Text { get; private set; }
+
+        /// <summary>
+        /// Keeps the title and text for NotificationManager.Notify.
+        /// </summary>
         public class Builder
         {
+            private readonly Notification _notification = new Notification();
+
             public Builder(Context context)
             {
             }
 
             public Builder SetContentTitle(string title)
             {
+                _notification.Title = title;
                 return this;
             }
 
             public Builder SetContentText(string text)
             {
+                _notification.Text = text;
                 return this;
             }
 
@@ -202,18 +213,19 @@ namespace Android.App
 
             public Notification Build()
             {
-                return new Notification();
+                return _notification;
             }
         }
     }
 
     /// <summary>
-    /// This host has no notification shade, so a notification is not shown.
+    /// This host has no notification shade, so a notification is written to the console.
     /// </summary>
     public class NotificationManager
     {
         public void Notify(int id, Notification notification)
         {
+            Console.Error.WriteLine("Notification " + notification.Title + ": " + notification.Text);
         }
     }
 }

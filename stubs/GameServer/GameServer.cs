@@ -1,5 +1,6 @@
 // A plain stand-in of the game's server: it answers the JSON POST endpoints NetworkOperations calls
-// (under api/) and the news text (public/news.txt), keeping users and games in memory only.
+// (under api/) and the news text (public/news.txt), keeping users and games in memory only. It also
+// stands in for GCM: the push messages it keeps for a token are handed out at push/<token>.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -24,6 +25,7 @@ namespace Tanks2Server
         private readonly HttpListener _listener = new HttpListener();
         private readonly Dictionary<string, User> _usersByEmail = new Dictionary<string, User>(StringComparer.OrdinalIgnoreCase);
         private readonly Dictionary<Guid, Game> _games = new Dictionary<Guid, Game>();
+        private readonly Dictionary<string, List<Dictionary<string, string>>> _pushes = new Dictionary<string, List<Dictionary<string, string>>>();
 
         /// <summary>
         /// Port 0 takes any free port, so tests can run side by side.
@@ -94,6 +96,12 @@ namespace Tanks2Server
             if (path == "/public/news.txt")
             {
                 text = News;
+            }
+            else if (path.StartsWith("/push/"))
+            {
+                // The messages waiting for this token, handed out once.
+                List<Dictionary<string, string>> messages;
+                text = JsonConvert.SerializeObject(_pushes.Remove(path.Substring(6), out messages) ? messages : new List<Dictionary<string, string>>());
             }
             else
             {
@@ -327,6 +335,20 @@ namespace Tanks2Server
             game.Player1CityPoints = request.Player1CityPoints;
             game.Player2CityPoints = request.Player2CityPoints;
             game.LastPlayed = DateTime.UtcNow;
+
+            // The other player's device is told, with the extras the app's push service reads.
+            User other = game.Players[game.MoveNumber % 2];
+            if (other != null && other.NotificationToken != null)
+            {
+                _pushes.TryAdd(other.NotificationToken, new List<Dictionary<string, string>>());
+                _pushes[other.NotificationToken].Add(new Dictionary<string, string>()
+                {
+                    { "title", "Your turn" },
+                    { "content", user.DisplayName + " has played a move" },
+                    { "parameter", "?game=" + game.Id },
+                });
+            }
+
             return new PlayMoveResponse();
         }
 
