@@ -367,11 +367,15 @@ namespace Tanks2Tests
             var wall = game.Units.Single(u => u.Position == new MapPosition(8, 5));
             var tb = new TurnBuilder(game);
             Assert.False(tb.FindPossibleMoves(tank).Contains(wall.Position));
+            // The AI's cached distances cost a wall's square more than open ground.
+            var city = tb.GetDistanceMaps(UnitType.Tank).Keys.First();
+            int throughWall = tb.GetDistanceMaps(UnitType.Tank)[city][wall.Position];
 
             wall.Hp = 1;
             tb.PlayAction(Move(tank, 8, 4, wall.Position));
 
             Assert.DoesNotContain(wall, game.Units);
+            Assert.True(tb.GetDistanceMaps(UnitType.Tank)[city][wall.Position] < throughWall);
             Assert.Equal(200 + GameConfig.Instance.KillWallMoney, game.PlayerStats[0].Money);
             Assert.Equal(GameConfig.Instance.PowerForDestroyingAWall, game.PlayerStats[0].Power);
             Assert.Null(game.PlayerStats[0].ObjectivesEarned);

@@ -41,7 +41,7 @@ namespace Tanks2Engine.Game
 		{
 			// Walls are counted before the action so that a change in the count afterwards can
 			// clear the cached distance maps.
-			int wallCount = CountUnitsOfType(UnitType.Wall);
+			int wallCount = _game.Units.Count(u => u.Type == UnitType.Wall);
 
 			action.ApplyAction(this);
 
@@ -49,7 +49,7 @@ namespace Tanks2Engine.Game
 			_unitByPosition = null;
 
 			// If walls were removed, cached distance maps are no longer valid.
-			if (wallCount != CountUnitsOfType(UnitType.Wall)) {
+			if (wallCount != _game.Units.Count(u => u.Type == UnitType.Wall)) {
 				_distanceMaps = null;
 			}
 		}
