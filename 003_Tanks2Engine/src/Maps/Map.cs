@@ -50,6 +50,7 @@ namespace Tanks2Engine.Maps
             int width = -1;
             int currentRow = 0;
             var mapRows = mapData.Split('\n');
+            var height = mapRows.Count(r => r.Split('\t').Length >= 2);
             foreach (var mapRow in mapRows)
             {
                 var mapColumns = mapRow.Split('\t');
@@ -59,9 +60,8 @@ namespace Tanks2Engine.Maps
                 if (width == -1)
                 {
                     width = mapColumns.Length;
-                    // Height is fixed at 15 rows whatever MapData holds; more rows would overflow
-                    // and fewer leave rows defaulted to the first TerrainType value.
-                    _terrain = new TerrainType[width, 15];
+                    // Height is the number of rows with at least two cells that MapData holds.
+                    _terrain = new TerrainType[width, height];
                 }
                 Logger.Instance.Assert(width == mapColumns.Length, "All rows must have the same number of columns");
                 var currentColumn = 0;
