@@ -188,7 +188,8 @@ namespace Tanks2Engine.NetworkHelpers
             // The check has to run before deserialization, because TypeNameHandling.All would
             // otherwise construct whatever type a "$type" names, at any depth, including nested
             // objects.
-            var container = JToken.Parse(s) as JContainer;
+            var token = JToken.Parse(s);
+            var container = token as JContainer;
             if (container != null)
             {
                 foreach (var property in container.DescendantsAndSelf().OfType<JProperty>())
@@ -207,7 +208,8 @@ namespace Tanks2Engine.NetworkHelpers
                 TypeNameHandling = TypeNameHandling.All
             };
 
-            return Newtonsoft.Json.JsonConvert.DeserializeObject<NetworkTypes.Actions.GameAction>(s, settings);
+            // Deserialize from the same parsed tree that was checked, so both see the same "$type".
+            return token.ToObject<NetworkTypes.Actions.GameAction>(JsonSerializer.Create(settings));
         }
 
         /// <summary>
