@@ -52,9 +52,9 @@ namespace Tanks2Engine.Units
             MovementDirection[,] directions = null;
             Dictionary<MapPosition, int> distances = null;
 
-            int movementRange = GetMovementRange(unit, turnBuilder, true);
-            // Charge is applied on top of GetMovementRange, which already applied Charge when it
-            // was active this turn. The multiplier can then be used twice.
+            int movementRange = GetMovementRange(unit, turnBuilder, false);
+            // Charge is applied on top of GetMovementRange, which leaves out the active perk here.
+            // The multiplier is then used once.
             if (turnBuilder.Game.PlayerStats[unit.Owner].ActivePerk == ActivePerk.Charge)
                 movementRange = (int)(GameConfig.Instance.ChargeMovementMultiplier * movementRange);
 
