@@ -19,7 +19,7 @@ namespace MelneLor.Animations
 
 			// Both angles now lie in [-π, π]. A gap above π crosses the ±π seam, so 2π is added to
 			// the negative end and the interpolation takes the short way.
-			if (_to > _from && _to - _from <= MathHelper.Pi) 
+			if (_to >= _from && _to - _from <= MathHelper.Pi) 
 			{
 			} 
 			else if (_from > _to && _from - _to < MathHelper.Pi)
