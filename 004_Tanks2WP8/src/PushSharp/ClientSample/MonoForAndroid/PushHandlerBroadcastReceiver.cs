@@ -111,9 +111,9 @@ namespace PushSharp.ClientSample.MonoForAndroid
                 notificationId = param.GetHashCode();
             }
             notificationIntent.SetAction("toast");
-            // Request code is always 0, so pending intents for this activity are matched
-            // regardless of extras; OneShot lets each be used once.
-            var contentIntent = PendingIntent.GetActivity(context, 0, notificationIntent, PendingIntentFlags.OneShot);
+            // Request code is the notification id, so each parameter gets its own pending
+            // intent; OneShot lets each be used once.
+            var contentIntent = PendingIntent.GetActivity(context, notificationId, notificationIntent, PendingIntentFlags.OneShot);
 
             var notificationManager = context.GetSystemService(Context.NotificationService) as NotificationManager;
             var builder = new Notification.Builder(context)
