@@ -218,6 +218,13 @@ namespace Tanks2WP8.GameUI
 
             if (_actionLoadTask != null && _actionLoadTask.IsCompleted)
             {
+                if (_actionLoadTask.IsFaulted || _actionLoadTask.IsCanceled)
+                {
+                    _actionLoadTask = null;
+                    ShowError("ERROR", "There was an error loading the game. Please check your network connection and try again.");
+                    return;
+                }
+
                 // A null actions list on move 1 for player index 1 against a human opponent opens
                 // the join screen from the menu below instead of the match.
                 if (_actionLoadTask.Result == null && _roundState.CurrentState.MoveNumber == 1 && _roundState.PlayerIndex == 1 && !_roundState.IsAiOpponent)
