@@ -192,6 +192,14 @@ namespace Tanks2WP8.GameUI
 					{
 						// The AI task returns null if the engine threw.
 						var gameState = _aiMoveTask.Result;
+						if (gameState == null)
+						{
+							_aiMoveTask = null;
+							Mode = GameMode.OtherPlayersMove;
+							var errorPopup = new DialogPopup(this, "ERROR", "The computer could not play its turn. Please try again.");
+							errorPopup.Closed += (o, eventArgs) => HandleBack(false);
+							break;
+						}
                         // Copied before AdvanceToNextTurn, so the replay list keeps exactly the
                         // actions the AI played whatever advancing does to the game.
                         var actions = new List<GameAction>(gameState.ActionsPlayed);
@@ -235,6 +243,14 @@ namespace Tanks2WP8.GameUI
 					if (_playForMeTask.IsCompleted)
 					{
 						var game = _playForMeTask.Result;
+						if (game == null)
+						{
+							_playForMeTask = null;
+							_autoPlay = false;
+							Mode = GameMode.ReadyToMove;
+							new DialogPopup(this, "ERROR", "Your turn could not be played for you. Please try again.");
+							break;
+						}
                         // Play-for-me results are stored as partial actions, so an interrupted
                         // session resumes mid-turn like a turn played by hand.
                         Task.Run(async () =>
