@@ -99,7 +99,7 @@ namespace Tanks2WP8.GameUI
 
                 var max = GameConfig.Instance.InitialUnitHp;
 
-                // At full health no bar is shown and the effects stay as they are.
+                // At full health no bar is shown and any running effects are stopped.
                 if (_lastHp < max)
                 {
                     string healthColor = "green";
@@ -208,6 +208,38 @@ namespace Tanks2WP8.GameUI
                         RelativePositionInVixels = new Vector2(WidthInVixels * 0.1f,
                             -HeightInVixels*0.1f)
                     };
+                }
+                else
+                {
+                    if (_mediumDamageSmoke != null)
+                    {
+                        _mediumDamageSmoke.Stop();
+                        _mediumDamageSmoke = null;
+                    }
+
+                    if (_heavyDamageSmoke != null)
+                    {
+                        _heavyDamageSmoke.Stop();
+                        _heavyDamageSmoke = null;
+                    }
+
+                    if (_mediumDamageSpark != null)
+                    {
+                        _mediumDamageSpark.Stop();
+                        _mediumDamageSpark = null;
+                    }
+
+                    if (_heavyDamageSpark != null)
+                    {
+                        _heavyDamageSpark.Stop();
+                        _heavyDamageSpark = null;
+                    }
+
+                    if (_heavyDamageFireball != null)
+                    {
+                        _heavyDamageFireball.Stop();
+                        _heavyDamageFireball = null;
+                    }
                 }
             }
         }
