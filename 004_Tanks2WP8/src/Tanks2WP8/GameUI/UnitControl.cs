@@ -62,8 +62,8 @@ namespace Tanks2WP8.GameUI
             HeightInVixels = 108;
 
             // The UI mode is chosen here from IsMoving, but IsMoving is still false at this point,
-            // so the mode is always UnitUIMode.Default.
-            _unitUI = UnitUI.GetUI(_game, Unit, IsMoving ? UnitUIMode.Still : UnitUIMode.Default, Unit.Owner == _currentPlayer);
+            // so the mode is always UnitUIMode.Still.
+            _unitUI = UnitUI.GetUI(_game, Unit, IsMoving ? UnitUIMode.Still : UnitUIMode.Still, Unit.Owner == _currentPlayer);
             if (_unitUI.Overlay != null) _unitUI.Overlay(Screen, this);
         }
 

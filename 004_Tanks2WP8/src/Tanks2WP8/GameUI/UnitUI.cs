@@ -61,7 +61,7 @@ namespace Tanks2WP8.GameUI
             var spriteSheet = _spriteSheets[skin][isOwner ? 0 : 1];
 
             // Still mode and any unlisted mode fall back to the plain "Still" sprite.
-            var suffix = mode == UnitUIMode.Default ? "Still" :
+            var suffix = mode == UnitUIMode.Still ? "Still" :
                 mode == UnitUIMode.Outline ? "Still_outline" :
                 mode == UnitUIMode.Unlock ? "Still_unlock" : "Still";
 

@@ -8,7 +8,6 @@ namespace Tanks2WP8.GameUI
         Still,
         Walk,
         Outline,
-        Unlock,
-        Default = Still
+        Unlock
     }
 }
