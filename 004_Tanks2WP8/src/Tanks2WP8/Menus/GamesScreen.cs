@@ -229,7 +229,7 @@ namespace Tanks2WP8.Menus
         {
             // Reference lookup against the list passed to the last UpdateGames, so a game counts
             // as local only if it is that same object.
-            var isLocalGame = _localGames.Contains(game);
+            var isLocalGame = _localGames != null && _localGames.Contains(game);
             // For an online game at move 1 where we are player index 1, the map is withheld from
             // the tile and from the loaded game.
             var hideMap = !isLocalGame && game.MoveNumber == 1 && game.PlayerIndex == 1;
