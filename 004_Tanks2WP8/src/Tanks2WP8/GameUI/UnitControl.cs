@@ -166,35 +166,7 @@ namespace Tanks2WP8.GameUI
                     {
                         // In the green band, any smoke, sparks or fire left from earlier damage
                         // are stopped.
-                        if (_mediumDamageSmoke != null)
-                        {
-                            _mediumDamageSmoke.Stop();
-                            _mediumDamageSmoke = null;
-                        }
-
-                        if (_heavyDamageSmoke != null)
-                        {
-                            _heavyDamageSmoke.Stop();
-                            _heavyDamageSmoke = null;
-                        }
-
-                        if (_mediumDamageSpark != null)
-                        {
-                            _mediumDamageSpark.Stop();
-                            _mediumDamageSpark = null;
-                        }
-
-                        if (_heavyDamageSpark != null)
-                        {
-                            _heavyDamageSpark.Stop();
-                            _heavyDamageSpark = null;
-                        }
-
-                        if (_heavyDamageFireball != null)
-                        {
-                            _heavyDamageFireball.Stop();
-                            _heavyDamageFireball = null;
-                        }
+                        StopDamageEffects();
                     }
 
                     // The bar is 80% of the control's width, inset by 10% on the left and raised
@@ -211,36 +183,41 @@ namespace Tanks2WP8.GameUI
                 }
                 else
                 {
-                    if (_mediumDamageSmoke != null)
-                    {
-                        _mediumDamageSmoke.Stop();
-                        _mediumDamageSmoke = null;
-                    }
-
-                    if (_heavyDamageSmoke != null)
-                    {
-                        _heavyDamageSmoke.Stop();
-                        _heavyDamageSmoke = null;
-                    }
-
-                    if (_mediumDamageSpark != null)
-                    {
-                        _mediumDamageSpark.Stop();
-                        _mediumDamageSpark = null;
-                    }
-
-                    if (_heavyDamageSpark != null)
-                    {
-                        _heavyDamageSpark.Stop();
-                        _heavyDamageSpark = null;
-                    }
-
-                    if (_heavyDamageFireball != null)
-                    {
-                        _heavyDamageFireball.Stop();
-                        _heavyDamageFireball = null;
-                    }
+                    StopDamageEffects();
                 }
+            }
+        }
+
+        private void StopDamageEffects()
+        {
+            if (_mediumDamageSmoke != null)
+            {
+                _mediumDamageSmoke.Stop();
+                _mediumDamageSmoke = null;
+            }
+
+            if (_heavyDamageSmoke != null)
+            {
+                _heavyDamageSmoke.Stop();
+                _heavyDamageSmoke = null;
+            }
+
+            if (_mediumDamageSpark != null)
+            {
+                _mediumDamageSpark.Stop();
+                _mediumDamageSpark = null;
+            }
+
+            if (_heavyDamageSpark != null)
+            {
+                _heavyDamageSpark.Stop();
+                _heavyDamageSpark = null;
+            }
+
+            if (_heavyDamageFireball != null)
+            {
+                _heavyDamageFireball.Stop();
+                _heavyDamageFireball = null;
             }
         }
 
@@ -358,35 +335,7 @@ namespace Tanks2WP8.GameUI
         /// </summary>
         protected override void OnRemovedFromVisualTree()
         {
-            if (_mediumDamageSmoke != null)
-            {
-                _mediumDamageSmoke.Stop();
-                _mediumDamageSmoke = null;
-            }
-
-            if (_heavyDamageSmoke != null)
-            {
-                _heavyDamageSmoke.Stop();
-                _heavyDamageSmoke = null;
-            }
-
-            if (_mediumDamageSpark != null)
-            {
-                _mediumDamageSpark.Stop();
-                _mediumDamageSpark = null;
-            }
-
-            if (_heavyDamageSpark != null)
-            {
-                _heavyDamageSpark.Stop();
-                _heavyDamageSpark = null;
-            }
-
-            if (_heavyDamageFireball != null)
-            {
-                _heavyDamageFireball.Stop();
-                _heavyDamageFireball = null;
-            }
+            StopDamageEffects();
 
             base.OnRemovedFromVisualTree();
         }
