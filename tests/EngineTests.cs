@@ -267,6 +267,23 @@ namespace Tanks2Tests
         }
 
         [Fact]
+        public void AiDropsItsDeepStrikeOutOfEnemyFire()
+        {
+            var game = GameGenerator.GenerateGame("CoarseV2");
+            game.PlayerStats[0].ActivePerk = ActivePerk.DeepStrike;
+            game.PlayerStats[0].Power = 250;
+            Place(game, UnitType.Tank, 0, 4, 3);
+            var enemy = Place(game, UnitType.Tank, 1, 4, 6);
+            var moves = game.Map.GetPositionSet();
+            var reach = game.Map.GetPositionSet();
+            CombatLogic.GetMovesAndAttackPositions(new TurnBuilder(game), enemy, moves, reach);
+
+            var weights = new WeightSet(File.ReadAllText(Path.Combine(Content, "AI", "Coarse1.txt")));
+            var played = new AiEngine(game, weights, AiSkillLevel.Hard).ComputeTurn().ActionsPlayed;
+            Assert.False(reach.Contains(played.OfType<DeepStrikePerkAction>().Single().Position));
+        }
+
+        [Fact]
         public void EndOfTurnPaysAndCityPointsWin()
         {
             var game = GameGenerator.GenerateGame("CoarseV2");

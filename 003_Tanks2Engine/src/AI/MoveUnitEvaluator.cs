@@ -179,8 +179,8 @@ namespace Tanks2Engine.AI
         }
 
         /// <summary>
-        /// Only scored when an attack target was chosen; a pure move has zero damage and so returns
-        /// falloff(0) = 1.
+        /// Counts the damage of the chosen attack, if any, and the retaliation of every enemy
+        /// that can reach the destination; with neither, it returns falloff(0) = 1.
         /// </summary>
         private double ComputePreservationUtility(Unit unit, MoveUnitAction action)
         {
@@ -213,16 +213,15 @@ namespace Tanks2Engine.AI
                         }
                     }
                 }
+            }
 
-
-                // Enemies already counted as attacked defenders are skipped so their retaliation
-                // is not added twice.
-                foreach (var enemy in _turnBuilder.GetEnemyUnits(false))
+            // Enemies already counted as attacked defenders are skipped so their retaliation
+            // is not added twice.
+            foreach (var enemy in _turnBuilder.GetEnemyUnits(false))
+            {
+                if (!attackedUnits.Contains(enemy.Id) && _enemyAttackmap[enemy.Id].Contains(action.Destination))
                 {
-                    if (!attackedUnits.Contains(enemy.Id) && _enemyAttackmap[enemy.Id].Contains(action.Destination))
-                    {
-                        futureDamage += ComputeFutureDamage(enemy, unit);
-                    }
+                    futureDamage += ComputeFutureDamage(enemy, unit);
                 }
             }
 
