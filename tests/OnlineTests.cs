@@ -281,11 +281,16 @@ namespace Tanks2Tests
                 driver.Click(driver.Controls().OfType<StyledButton>().Last(b => b.Text.StartsWith("CHAT")));
                 driver.RunUntil(() => driver.Controls().OfType<TextBlock>().Any(t => t.Text == "hello alice"));
                 driver.Step(60);
+                // Bob writes again before Alice sends; her chat keeps the server's order.
+                Call(() => NetworkOperations.PostMessage(bob, gameId, 1, "still there?"));
                 driver.Find<TextBox>(b => b.IsVisible).Text = "hi bob";
                 driver.Click(driver.Controls().OfType<TextBlock>().Last(t => t.Text == "SEND"));
 
-                driver.RunUntil(() => Call(() => NetworkOperations.FetchGame(bob, gameId)).Messages.Count == 2);
-                Assert.Equal(new[] { "hello alice", "hi bob" }, Call(() => NetworkOperations.FetchGame(bob, gameId)).Messages.Select(m => m.Message));
+                var chat = driver.Find<MessagingPopup>();
+                driver.RunUntil(() => chat.Messages.Count == 3);
+                var expected = new[] { "hello alice", "still there?", "hi bob" };
+                Assert.Equal(expected, chat.Messages.Select(m => m.Message));
+                Assert.Equal(expected, Call(() => NetworkOperations.FetchGame(bob, gameId)).Messages.Select(m => m.Message));
             }
         }
 

@@ -133,7 +133,7 @@ namespace Tanks2WP8.GameUI
                 var messageText = ScrubMessage(_textBox.Text);
                 _postMessageTask = Task.Run(() => NetworkOperations.PostMessage(PlatformDependencies.Settings.UserId.Value, _gameId, _playerIndex, messageText));
                 // The box is cleared at once, so the text shown after the post completes is
-                // whatever the server returned, not what was typed.
+                // whatever the server's list holds, not what was typed.
                 _textBox.Text = String.Empty;
 
                 SoundManager.Instance.PlayEffect("Message");
@@ -232,10 +232,9 @@ namespace Tanks2WP8.GameUI
                 {
                     _loadingIcon.IsVisible = false;
 
-                    // The post result is used as the displayed text. The sent message is appended
-                    // locally, which advances the count so the next fetch does not add it again.
-                    AddMessage(true, _postMessageTask.Result, DateTime.Now);
-                    _messages.Add(new GameMessage() { Message = _postMessageTask.Result, PlayerIndex = _playerIndex, Timestamp = DateTime.UtcNow});
+                    // The sent message is not appended locally: the fetch started below adds it in
+                    // the server's order, after any message the opponent posted first.
+                    _postMessageTask.Wait();
                 }
                 catch
                 {
@@ -248,6 +247,7 @@ namespace Tanks2WP8.GameUI
                 {
                     _sendButton.IsEnabled = true;
                     _postMessageTask = null;
+                    Refresh();
                 }
             }
         }
