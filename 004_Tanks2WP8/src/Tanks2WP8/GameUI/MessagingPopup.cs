@@ -226,7 +226,9 @@ namespace Tanks2WP8.GameUI
                 }
             }
 
-            if(_postMessageTask != null && _postMessageTask.IsCompleted)
+            // A fetch still in flight may have started before the post, so the post is handled
+            // only after it, and the fetch that Refresh then starts brings the sent message.
+            if(_postMessageTask != null && _postMessageTask.IsCompleted && _fetchMessagesTask == null)
             {
                 try
                 {
